@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using quanerel.Core.MobileApp;
+using static quanerel.Core.MobileApp;
 
 namespace quanerel.Core
 {

@@ -7,6 +7,7 @@ using Android.Widget;
 
 namespace quanerel.norreVan
 {
+    [Application]
     public class quanerelApplication : Application
     {
         /// <summary>

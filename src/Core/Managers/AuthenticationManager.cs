@@ -226,7 +226,7 @@ namespace quanerel.Core.Managers
 			{
 				HttpRequest.Send(
 					"POST",
-					MobileApp.UrlManager.Get("unauthentication"),
+					MobileApp.UrlManager.Get("unauthenticate"),
 					(response, responseText) => {},
 					CachingMode.None
 				);

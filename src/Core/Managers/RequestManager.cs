@@ -20,10 +20,7 @@ using Android.Media;
 using Newtonsoft.Json.Linq;
 
 using quanerel.norreVan;
-using quanerel.Core.Objects;
-using quanerel.Core.Enumerations;
 using quanerel.Core.Utilities;
-using quanerel.norreVan.Widgets;
 
 namespace quanerel.Core.Managers
 {

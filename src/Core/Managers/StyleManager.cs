@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Timers;
 using System.Collections.Generic;
 
-using quanerel.Core.Objects;
 using quanerel.Core.Utilities;
 using quanerel.Core.DataSources;
 using quanerel.norreVan.Utilities;

@@ -10,7 +10,7 @@ namespace quanerel.Core.Utilities
             // round-trips here.
             return (ToDate (date, MobileApp.DateFormat));
         }
-        public static DateTime ToDate(string date, string dateFormat)
+        public static DateTime ToDate(this string date, string dateFormat)
         {
             // A null provider means the current culture; input not matching the format exactly
             // throws FormatException.
@@ -29,7 +29,7 @@ namespace quanerel.Core.Utilities
             var epoch = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             return (epoch.AddMilliseconds (milliseconds));
         }
-        public static Int64 DateToEpoch(DateTime date)
+        public static Int64 DateToEpoch(this DateTime date)
         {
             var epoch = new DateTime (1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // Local dates are shifted to UTC first, so a local midnight does not count as UTC

@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 
 using quanerel.norreVan.Widget;
 using quanerel.Core;
-using quanerel.Core.MobileApp;
+using static quanerel.Core.MobileApp;
 using quanerel.Core.Utilities;
 
 namespace quanerel.norreVan.Screen
@@ -255,7 +255,7 @@ namespace quanerel.norreVan.Screen
                                     });
                                     break;
                                 case "PROMPT":
-                                    Screen.Prompt(PromptDialogFieldType.Text, (string)contentJson["message"], (contentJson["title"] != null && (string)contentJson["title"] != "" ? (string)contentJson["title"] : null), (contentJson["value"] != null && (string)contentJson["value"] != "" ? (string)contentJson["value"] : null), (confirm, value) =>
+                                    Screen.Prompt(PromptDialog.PromptDialogFieldType.Small, (string)contentJson["message"], (contentJson["title"] != null && (string)contentJson["title"] != "" ? (string)contentJson["title"] : null), (contentJson["value"] != null && (string)contentJson["value"] != "" ? (string)contentJson["value"] : null), (confirm, value) =>
                                     {
                                         if (contentJson["callback"] != null && (string)contentJson["callback"] != "")
                                         {

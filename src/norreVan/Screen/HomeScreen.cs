@@ -540,7 +540,7 @@ namespace quanerel.norreVan.Screen
 				}
 				
 				if (newScreen == null) {
-					Alert (MobileApp.LanguageManager.Get ("error.subScreen"), MobileApp.LanguageManager.Get ("Error"));
+					Alert (MobileApp.LanguageManager.Get ("error.subScreen"), MobileApp.LanguageManager.Get ("Error"), null);
 					ScreenTransition = false;
 				
 				} else if (CurrentScreen == null || newScreen.GetType () != CurrentScreen.GetType () || newScreen.ContentUrl != CurrentScreen.ContentUrl) {
@@ -918,6 +918,7 @@ namespace quanerel.norreVan.Screen
         }
         
         public override void NavigationCountsLoaded(JObject counts) {
+			NavigationCounts = counts;
 			// Every stacked screen that still has a fragment gets the counts, not only the visible
 			// one.
 			foreach (SubScreenReference subScreenReference in SubScreens) {

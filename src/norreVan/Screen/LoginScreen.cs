@@ -127,6 +127,10 @@ namespace quanerel.norreVan.Screen {
 			
 			ForgotPasswordLink.Click += delegate(object sender, EventArgs e) {
 			};
+			
+			if(PostLoadAlert != null) {
+				Alert(PostLoadAlert, null, null);
+			}
 		}
 		
 		/// <summary>

@@ -36,7 +36,7 @@ namespace quanerel.norreVan.Screen
 
         public ManagementScreen(string content) : this (content, null) { }
 
-        public ManagementScreen(string content, Dictionary<string, dynamic> options) : base(null, options)
+        public ManagementScreen(string content, Dictionary<string, dynamic> options) : base(content, options)
         {
             Text["title"] = MobileApp.LanguageManager.Get("management.title");
 

@@ -4,11 +4,10 @@ using Android.OS;
 using Android.Widget;
 using Newtonsoft.Json.Linq;
 using quanerel.norreVan.Widget;
-using quanerel.norreVan.Ionic;
 using quanerel.norreVan.Utilities;
 using quanerel.Core;
 using quanerel.Core.Utilities;
-using quanerel.Core.MobileApp;
+using static quanerel.Core.MobileApp;
 
 namespace quanerel.norreVan.Screen
 {

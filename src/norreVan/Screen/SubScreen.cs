@@ -139,7 +139,7 @@ namespace quanerel.norreVan.Screen
 					
 					if (Options.ContainsKey("icon"))
 					{
-						var imageData = FileUtilities.Read(MobileApp.StyleManager.Get("TitleBarIcon", "ImageContainer") + Options["icon"]);
+						var imageData = FileUtilities.Read((string) MobileApp.StyleManager.Get("TitleBarIcon", "ImageContainer") + Options["icon"]);
 						if (imageData != null)
 						{
 							TitleBarIcon.SetImageDrawable(Drawable.CreateFromStream(new MemoryStream(imageData), null));
@@ -387,7 +387,7 @@ namespace quanerel.norreVan.Screen
 			{
 				// Only a string name is stored. It resolves against the title bar image folder,
 				// and a missing file clears the icon to transparent.
-				var imageData = FileUtilities.Read(MobileApp.StyleManager.Get("TitleBarIcon", "ImageContainer") + Options["icon"]);
+				var imageData = FileUtilities.Read((string) MobileApp.StyleManager.Get("TitleBarIcon", "ImageContainer") + Options["icon"]);
 				if (imageData != null)
 				{
 					TitleBarIcon.SetImageDrawable(Drawable.CreateFromStream(new MemoryStream(imageData), null));
@@ -407,17 +407,13 @@ namespace quanerel.norreVan.Screen
 			}
 		}
 
-		/// <summary>
-		/// This is stored as "iconGlyph", but OnCreate reads "glyphIcon", so this value is only
-		/// applied to a glyph view that already exists.
-		/// </summary>
 		public void SetIconGlyph(string icon)
 		{
-			Options["iconGlyph"] = icon;
+			Options["glyphIcon"] = icon;
 
 			if (TitleBarIconGlyph != null)
 			{
-				TitleBarIconGlyph.Text = icon;
+				TitleBarIconGlyph.Text = MobileApp.StyleManager.Glyph(icon);
 			}
 		}
 

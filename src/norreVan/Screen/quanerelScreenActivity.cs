@@ -247,7 +247,7 @@ namespace quanerel.norreVan.Screen {
 			ConfirmDialog.Toggle(true);
 		}
 
-		public void Prompt (PromptDialogFieldType fieldType, string messageText, string titleText, string fieldValue, Action<bool,string> callback) {
+		public void Prompt (PromptDialog.PromptDialogFieldType fieldType, string messageText, string titleText, string fieldValue, Action<bool,string> callback) {
 			HideKeyboard();
 			titleText = titleText == null || titleText == "" ? Core.MobileApp.LanguageManager.Get("Prompt") : titleText;
 			if (PromptDialog == null) {

@@ -117,7 +117,7 @@ namespace quanerel.norreVan.Screen {
 			quanerelActivity.Confirm(messageText, titleText, callback);
 		}
 
-		public void Prompt(PromptDialogFieldType fieldType, string messageText, string titleText, string fieldValue, Action<bool, string> callback) {
+		public void Prompt(PromptDialog.PromptDialogFieldType fieldType, string messageText, string titleText, string fieldValue, Action<bool, string> callback) {
 			quanerelActivity.Prompt(fieldType, messageText, titleText, fieldValue, callback);
 		}
 

@@ -9,8 +9,7 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 
-using quanerel.Core.Data;
-using quanerel.Core.MobileApp;
+using static quanerel.Core.MobileApp;
 using quanerel.Core.Utilities;
 
 

@@ -9,7 +9,7 @@ using Android.Views.Animations;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 
-using quanerel.Core.MobileApp;
+using static quanerel.Core.MobileApp;
 
 using quanerel.norreVan.Utilities;
 using Android.Text;

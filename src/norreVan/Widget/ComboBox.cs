@@ -49,7 +49,7 @@ namespace quanerel.norreVan.Widget
             base.LayoutDialogContent();
 
             ListViewContainer = new LinearLayout(Activity);
-            ListViewContainer.Orientation = Orientation.Vertical;
+            ListViewContainer.Orientation = Android.Widget.Orientation.Vertical;
             MobileApp.StyleManager.ApplyStyles(ListViewContainer, StyleNames["Content"], Window);
             // The list container takes the Content view's place in the window, at the same index,
             // so the dialog's layout order is kept.

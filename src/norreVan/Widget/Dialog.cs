@@ -12,7 +12,7 @@ using Android.Views;
 using Android.Widget;
 
 using quanerel.Core;
-using quanerel.Core.MobileApp;
+using static quanerel.Core.MobileApp;
 
 namespace quanerel.norreVan.Widget
 {

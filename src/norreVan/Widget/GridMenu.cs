@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 
 using quanerel.norreVan.Screen;
 using quanerel.Core;
-using quanerel.Core.MobileApp;
+using static quanerel.Core.MobileApp;
 using quanerel.Core.Utilities;
 
 namespace quanerel.norreVan.Widget

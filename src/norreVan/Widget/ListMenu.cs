@@ -9,7 +9,7 @@ using Android.Widget;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using quanerel.Core.MobileApp;
+using static quanerel.Core.MobileApp;
 
 namespace quanerel.norreVan.Widget
 {

@@ -2,7 +2,7 @@ using System;
 
 using quanerel.norreVan.Screen;
 using quanerel.Core;
-using quanerel.Core.MobileApp;
+using static quanerel.Core.MobileApp;
 
 using Android.App;
 using Android.Views;

@@ -1,0 +1,15 @@
+// Stand-in for Android.Content.PM.ConfigChanges: the configuration changes an activity handles itself.
+using System;
+
+namespace Android.Content.PM
+{
+	[Flags]
+	public enum ConfigChanges
+	{
+		Keyboard = 0x10,
+		KeyboardHidden = 0x20,
+		Orientation = 0x80,
+		ScreenLayout = 0x100,
+		ScreenSize = 0x400
+	}
+}
