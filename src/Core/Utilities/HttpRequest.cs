@@ -90,24 +90,10 @@ namespace quanerel.Core.Utilities
 					return;
 				}
 
-				HttpWebResponse response;
-				byte[] data;
-				try
-				{
-					data = Fetch(request, "application/x-www-form-urlencoded", body, out response);
-				}
-				catch (WebException e) when (e.Status == WebExceptionStatus.RequestCanceled)
-				{
-					return;
-				}
-				catch (Exception)
-				{
-					response = null;
-					data = null;
-				}
-
-				Store(cacheKey, cacheMode, response, data);
-				callback(response, data);
+				Answer(request, "application/x-www-form-urlencoded", body, (response, data) => {
+					Store(cacheKey, cacheMode, response, data);
+					callback(response, data);
+				});
 			});
 
 			return request;
@@ -138,25 +124,7 @@ namespace quanerel.Core.Utilities
 
 			HttpWebRequest request = Create(method, url, CoreGlobals.DefaultKeepAlive);
 
-			Task.Run(() => {
-				HttpWebResponse response;
-				byte[] data;
-				try
-				{
-					data = Fetch(request, "multipart/form-data; boundary=" + boundary, body.ToArray(), out response);
-				}
-				catch (WebException e) when (e.Status == WebExceptionStatus.RequestCanceled)
-				{
-					return;
-				}
-				catch (Exception)
-				{
-					response = null;
-					data = null;
-				}
-
-				callback(response, data);
-			});
+			Task.Run(() => Answer(request, "multipart/form-data; boundary=" + boundary, body.ToArray(), callback));
 
 			return request;
 		}
@@ -173,6 +141,31 @@ namespace quanerel.Core.Utilities
 			Store(cacheKey, cacheMode, response, data);
 
 			return data;
+		}
+
+		/// <summary>
+		/// Fetches the answer and hands it on; a request that failed to get any gives nulls, an
+		/// aborted one nothing.
+		/// </summary>
+		private static void Answer(HttpWebRequest request, string contentType, byte[] body, Action<HttpWebResponse, byte[]> done)
+		{
+			HttpWebResponse response;
+			byte[] data;
+			try
+			{
+				data = Fetch(request, contentType, body, out response);
+			}
+			catch (WebException e) when (e.Status == WebExceptionStatus.RequestCanceled)
+			{
+				return;
+			}
+			catch (Exception)
+			{
+				response = null;
+				data = null;
+			}
+
+			done(response, data);
 		}
 
 		private static HttpWebRequest Create(string method, string url, bool keepAlive)

@@ -248,6 +248,7 @@ namespace quanerel.norreVan.Screen
 				if (subScreenReference.Fragment != null && subScreenReference.Fragment != CurrentScreen) {
 					try {
 						subScreenReference.Fragment.Dispose ();
+						subScreenReference.Fragment = null;
 						SubScreens[i] = subScreenReference;
 					} catch (System.Exception e) {}
 				}

@@ -25,11 +25,7 @@ namespace Android.App
 			Cancelable = true;
 		}
 
-		public Dialog(Context context, int themeResId) : this(context)
-		{
-		}
-
-		public Context Context { get; private set; }
+		internal Context Context { get; private set; }
 
 		public Activity OwnerActivity { get; set; }
 

@@ -37,11 +37,6 @@ namespace Android.App
 
 		public View View { get; internal set; }
 
-		public bool IsAdded
-		{
-			get { return Activity != null && FragmentManager != null; }
-		}
-
 		/// <summary>Kept across configuration changes on Android; the device never recreates activities, so this is only kept.</summary>
 		public bool RetainInstance { get; set; }
 

@@ -9,7 +9,6 @@ namespace Android.Content
 	{
 		public const string InputMethodService = "input_method";
 		public const string ConnectivityService = "connectivity";
-		public const string LayoutInflaterService = "layout_inflater";
 
 		protected Context()
 		{
@@ -53,8 +52,6 @@ namespace Android.Content
 					return Android.Views.InputMethods.InputMethodManager.Instance;
 				case ConnectivityService:
 					return Android.Net.ConnectivityManager.Instance;
-				case LayoutInflaterService:
-					return new Android.Views.LayoutInflater(this);
 				default:
 					return null;
 			}

@@ -29,8 +29,6 @@ namespace Android.Graphics
 			}
 
 			public static readonly Config Argb8888 = new Config("ARGB_8888", SKColorType.Rgba8888);
-			public static readonly Config Rgb565 = new Config("RGB_565", SKColorType.Rgb565);
-			public static readonly Config Alpha8 = new Config("ALPHA_8", SKColorType.Alpha8);
 
 			public override string ToString()
 			{
@@ -51,7 +49,6 @@ namespace Android.Graphics
 
 			public static readonly CompressFormat Png = new CompressFormat("PNG", SKEncodedImageFormat.Png);
 			public static readonly CompressFormat Jpeg = new CompressFormat("JPEG", SKEncodedImageFormat.Jpeg);
-			public static readonly CompressFormat Webp = new CompressFormat("WEBP", SKEncodedImageFormat.Webp);
 
 			public override string ToString()
 			{
@@ -90,91 +87,37 @@ namespace Android.Graphics
 			}
 		}
 
-		public void Recycle()
-		{
-			IsRecycled = true;
-		}
-
-		public bool IsRecycled { get; private set; }
 	}
 
 	public static partial class BitmapFactory
 	{
-		public partial class Options : Java.Lang.Object
-		{
-			public bool InJustDecodeBounds { get; set; }
-			public int InSampleSize { get; set; }
-			public int OutWidth { get; set; }
-			public int OutHeight { get; set; }
-		}
-
 		public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
-		{
-			return DecodeByteArray(data, offset, length, null);
-		}
-
-		public static Bitmap DecodeByteArray(byte[] data, int offset, int length, Options opts)
 		{
 			if (data == null)
 				return null;
 			byte[] slice = new byte[length];
 			Array.Copy(data, offset, slice, 0, length);
-			return Decode(slice, opts);
+			return Decode(slice);
 		}
 
 		public static Bitmap DecodeStream(Stream @is)
-		{
-			return DecodeStream(@is, null, null);
-		}
-
-		public static Bitmap DecodeStream(Stream @is, Rect outPadding, Options opts)
 		{
 			if (@is == null)
 				return null;
 			MemoryStream ms = new MemoryStream();
 			@is.CopyTo(ms);
-			return Decode(ms.ToArray(), opts);
+			return Decode(ms.ToArray());
 		}
 
-		static Bitmap Decode(byte[] bytes, Options opts)
+		// Returns null when the bytes are not an image, as Android does.
+		static Bitmap Decode(byte[] bytes)
 		{
 			using (SKCodec codec = SKCodec.Create(new SKMemoryStream(bytes)))
 			{
 				if (codec == null)
-				{
-					if (opts != null)
-					{
-						opts.OutWidth = -1;
-						opts.OutHeight = -1;
-					}
 					return null;
-				}
-				int sample = opts != null && opts.InSampleSize > 1 ? opts.InSampleSize : 1;
-				int w = codec.Info.Width;
-				int h = codec.Info.Height;
-				if (sample > 1)
-				{
-					w = Math.Max(1, w / sample);
-					h = Math.Max(1, h / sample);
-				}
-				if (opts != null)
-				{
-					opts.OutWidth = w;
-					opts.OutHeight = h;
-					if (opts.InJustDecodeBounds)
-						return null;
-				}
-				SKBitmap full = SKBitmap.Decode(codec, new SKImageInfo(codec.Info.Width, codec.Info.Height, SKColorType.Rgba8888, SKAlphaType.Premul));
-				if (full == null)
-					return null;
-				if (sample > 1)
-				{
-					SKBitmap scaled = new SKBitmap(new SKImageInfo(w, h, SKColorType.Rgba8888, SKAlphaType.Premul));
-					full.ScalePixels(scaled, new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.None));
-					full.Dispose();
-					full = scaled;
-				}
-				return new Bitmap(full);
+				SKBitmap sk = SKBitmap.Decode(codec, new SKImageInfo(codec.Info.Width, codec.Info.Height, SKColorType.Rgba8888, SKAlphaType.Premul));
+				return sk == null ? null : new Bitmap(sk);
 			}
 		}
 	}

@@ -17,28 +17,6 @@ namespace Android.Graphics
 
 		public int Width { get { return bitmap.Width; } }
 		public int Height { get { return bitmap.Height; } }
-
-		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint)
-		{
-			using (SKPaint p = paint != null ? paint.ToSk() : new SKPaint())
-				Sk.DrawBitmap(bitmap.Sk, left, top, p);
-			Sk.Flush();
-		}
-
-		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint)
-		{
-			SKRect s = src != null ? src.ToSk() : new SKRect(0, 0, bitmap.Width, bitmap.Height);
-			using (SKPaint p = paint != null ? paint.ToSk() : new SKPaint())
-			using (SKImage image = SKImage.FromBitmap(bitmap.Sk))
-				Sk.DrawImage(image, s, dst.ToSk(), new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.None), p);
-			Sk.Flush();
-		}
-
-		public void DrawColor(Color color)
-		{
-			Sk.Clear(color.ToSk());
-			Sk.Flush();
-		}
 	}
 
 	public partial class Paint : Java.Lang.Object
@@ -48,33 +26,15 @@ namespace Android.Graphics
 			TextSize = 12;
 		}
 
-		public Color Color { get; set; }
-		public ColorFilter ColorFilter { get; set; }
-		public Typeface Typeface { get; set; }
-		public float TextSize { get; set; }
+		internal Typeface Typeface { get; set; }
+		internal float TextSize { get; set; }
 
-		public ColorFilter SetColorFilter(ColorFilter filter)
+		SKFont ToSkFont()
 		{
-			ColorFilter = filter;
-			return filter;
+			return new SKFont(Typeface != null && Typeface.Sk != null ? Typeface.Sk : SKTypeface.Default, TextSize);
 		}
 
-		internal SKPaint ToSk()
-		{
-			SKPaint p = new SKPaint();
-			p.IsAntialias = true;
-			p.Color = Color.ToSk();
-			if (ColorFilter != null)
-				p.ColorFilter = ColorFilter.ToSk();
-			return p;
-		}
-
-		internal SKFont ToSkFont()
-		{
-			SKFont f = new SKFont(Typeface != null && Typeface.Sk != null ? Typeface.Sk : SKTypeface.Default, TextSize);
-			return f;
-		}
-
+		// The text's bounds measured with the paint's typeface and size, relative to its origin on the baseline.
 		public void GetTextBounds(string text, int start, int end, Rect bounds)
 		{
 			using (SKFont font = ToSkFont())
@@ -83,12 +43,6 @@ namespace Android.Graphics
 				font.MeasureText(text.Substring(start, end - start), out r);
 				bounds.Set((int)Math.Floor(r.Left), (int)Math.Floor(r.Top), (int)Math.Ceiling(r.Right), (int)Math.Ceiling(r.Bottom));
 			}
-		}
-
-		public float MeasureText(string text)
-		{
-			using (SKFont font = ToSkFont())
-				return font.MeasureText(text);
 		}
 	}
 
@@ -144,7 +98,7 @@ namespace Android.Graphics
 		}
 	}
 
-	public partial class ColorFilter : Java.Lang.Object
+	internal partial class ColorFilter : Java.Lang.Object
 	{
 		internal virtual SKColorFilter ToSk()
 		{
@@ -152,7 +106,7 @@ namespace Android.Graphics
 		}
 	}
 
-	public partial class PorterDuffColorFilter : ColorFilter
+	internal partial class PorterDuffColorFilter : ColorFilter
 	{
 		readonly Color color;
 		readonly PorterDuff.Mode mode;

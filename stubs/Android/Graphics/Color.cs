@@ -23,7 +23,7 @@ namespace Android.Graphics
 		{
 		}
 
-		public Color(int r, int g, int b, int a)
+		internal Color(int r, int g, int b, int a)
 		{
 			A = (byte)a;
 			R = (byte)r;
@@ -34,16 +34,6 @@ namespace Android.Graphics
 		public int ToArgb()
 		{
 			return (A << 24) | (R << 16) | (G << 8) | B;
-		}
-
-		public static Color Argb(int alpha, int red, int green, int blue)
-		{
-			return new Color(red, green, blue, alpha);
-		}
-
-		public static Color Rgb(int red, int green, int blue)
-		{
-			return new Color(red, green, blue);
 		}
 
 		// "#RRGGBB", "#AARRGGBB" or a colour name, as android.graphics.Color.parseColor.
@@ -62,36 +52,31 @@ namespace Android.Graphics
 					return new Color((int)v);
 				throw new ArgumentException("Unknown color: " + colorString);
 			}
-			switch (s.ToLowerInvariant())
-			{
-				case "black": return Black;
-				case "darkgray": return DarkGray;
-				case "gray": return Gray;
-				case "lightgray": return LightGray;
-				case "white": return White;
-				case "red": return Red;
-				case "green": return Green;
-				case "blue": return Blue;
-				case "yellow": return Yellow;
-				case "cyan": return Cyan;
-				case "magenta": return Magenta;
-				case "transparent": return Transparent;
-			}
+			Color named;
+			if (Named.TryGetValue(s, out named))
+				return named;
 			throw new ArgumentException("Unknown color: " + colorString);
 		}
 
-		public static Color Black { get { return new Color(unchecked((int)0xff000000)); } }
-		public static Color DarkGray { get { return new Color(unchecked((int)0xff444444)); } }
-		public static Color Gray { get { return new Color(unchecked((int)0xff888888)); } }
-		public static Color LightGray { get { return new Color(unchecked((int)0xffcccccc)); } }
-		public static Color White { get { return new Color(unchecked((int)0xffffffff)); } }
-		public static Color Red { get { return new Color(unchecked((int)0xffff0000)); } }
-		public static Color Green { get { return new Color(unchecked((int)0xff00ff00)); } }
-		public static Color Blue { get { return new Color(unchecked((int)0xff0000ff)); } }
-		public static Color Yellow { get { return new Color(unchecked((int)0xffffff00)); } }
-		public static Color Cyan { get { return new Color(unchecked((int)0xff00ffff)); } }
-		public static Color Magenta { get { return new Color(unchecked((int)0xffff00ff)); } }
-		public static Color Transparent { get { return new Color(0); } }
+		static readonly System.Collections.Generic.Dictionary<string, Color> Named = new System.Collections.Generic.Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase)
+		{
+			{ "black", new Color(unchecked((int)0xff000000)) },
+			{ "darkgray", new Color(unchecked((int)0xff444444)) },
+			{ "gray", new Color(unchecked((int)0xff888888)) },
+			{ "lightgray", new Color(unchecked((int)0xffcccccc)) },
+			{ "white", new Color(unchecked((int)0xffffffff)) },
+			{ "red", new Color(unchecked((int)0xffff0000)) },
+			{ "green", new Color(unchecked((int)0xff00ff00)) },
+			{ "blue", new Color(unchecked((int)0xff0000ff)) },
+			{ "yellow", new Color(unchecked((int)0xffffff00)) },
+			{ "cyan", new Color(unchecked((int)0xff00ffff)) },
+			{ "magenta", new Color(unchecked((int)0xffff00ff)) },
+			{ "transparent", new Color(0) },
+		};
+
+		public static Color Black { get { return Named["black"]; } }
+		public static Color Gray { get { return Named["gray"]; } }
+		public static Color Transparent { get { return Named["transparent"]; } }
 
 		public static implicit operator int(Color c)
 		{

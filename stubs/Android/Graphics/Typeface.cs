@@ -26,10 +26,7 @@ namespace Android.Graphics
 
 		internal string FamilyName { get; private set; }
 
-		public TypefaceStyle Style { get; private set; }
-
-		public bool IsBold { get { return (Style & TypefaceStyle.Bold) != 0; } }
-		public bool IsItalic { get { return (Style & TypefaceStyle.Italic) != 0; } }
+		internal TypefaceStyle Style { get; private set; }
 
 		public static readonly Typeface Default = new Typeface("sans-serif", TypefaceStyle.Normal, SKTypeface.Default);
 

@@ -43,6 +43,8 @@ namespace Android.Hosting
 			this.dataFolder = Path.GetFullPath(dataFolder ?? Path.Combine(Path.GetTempPath(), "quanerel-data"));
 			this.output = output ?? TextWriter.Null;
 			SettleMilliseconds = 1000;
+			// A new device starts with its network on.
+			ConnectivityManager.Connected = true;
 		}
 
 		/// <summary>The device the app runs on (the last one launched).</summary>
@@ -58,6 +60,11 @@ namespace Android.Hosting
 		{
 			get { return dataFolder; }
 		}
+
+		/// <summary>The device locale's language and country (set before Launch; English, Canada by default).</summary>
+		public string Language { get; set; } = "en";
+
+		public string Country { get; set; } = "CA";
 
 		public Application Application { get; private set; }
 
@@ -120,13 +127,13 @@ namespace Android.Hosting
 			ActivityStack.Reset();
 			Dialog.Reset();
 
-			// The app keeps its files under Personal (its database under Personal/Library).
-			Directory.CreateDirectory(dataFolder);
+			// The app keeps its files under Personal, its database under Personal/Library.
+			Directory.CreateDirectory(Path.Combine(dataFolder, "Library"));
 			Environment.SetEnvironmentVariable("HOME", dataFolder);
 			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", dataFolder);
-			Environment.SetEnvironmentVariable("TMPDIR", null);
 
 			Resources.Current = new Resources(appAssembly, Package);
+			Resources.Current.Configuration.Locale = new Java.Util.Locale(Language, Country);
 
 			Type[] types;
 			try
@@ -188,7 +195,9 @@ namespace Android.Hosting
 				long deadline = Environment.TickCount64 + Math.Max(0, ms);
 				while (true)
 				{
-					while (RunOne())
+					// Work that keeps posting more work still lets the time run out (after a burst, so Settle(0) runs what is due).
+					int burst = 0;
+					while (RunOne() && (Environment.TickCount64 < deadline || ++burst < 1000))
 					{
 					}
 					long left = deadline - Environment.TickCount64;
@@ -273,6 +282,14 @@ namespace Android.Hosting
 		/// <summary>Prints the screen: the top activity's visible views, then its showing dialogs, numbered in one list.</summary>
 		public string Screen()
 		{
+			string text = Render();
+			Write(text);
+			return text;
+		}
+
+		/// <summary>The screen as text; numbers the views it lists (the numbers tap, type and enter use).</summary>
+		string Render()
+		{
 			TakeLooper();
 			StringWriter w = new StringWriter();
 			List<View> list = new List<View>();
@@ -305,9 +322,18 @@ namespace Android.Hosting
 				}
 			}
 			numbered = list;
-			string text = w.ToString().TrimEnd('\n', '\r');
-			Write(text);
-			return text;
+			return w.ToString().TrimEnd('\n', '\r');
+		}
+
+		/// <summary>The views as last printed; numbered now when nothing was printed yet (a test that starts with a tap).</summary>
+		List<View> Numbered
+		{
+			get
+			{
+				if (numbered.Count == 0)
+					Render();
+				return numbered;
+			}
 		}
 
 		static string FragmentName(Activity activity, Dialog dialog)
@@ -333,6 +359,11 @@ namespace Android.Hosting
 			try
 			{
 				ExecuteCommand((command ?? "").Trim());
+			}
+			catch (Exception e)
+			{
+				// Never thrown at the caller: the device reports what went wrong and goes on.
+				Write("error: " + e.GetType().Name + ": " + e.Message);
 			}
 			finally
 			{
@@ -373,7 +404,7 @@ namespace Android.Hosting
 				case "tap":
 					{
 						View view = Target(rest);
-						if (view == null)
+						if (view == null || Covered(view))
 							return;
 						Guard(() =>
 						{
@@ -386,7 +417,7 @@ namespace Android.Hosting
 					{
 						string text;
 						View view = TypeTarget(rest, out text);
-						if (view == null)
+						if (view == null || Covered(view))
 							return;
 						Guard(() => ViewTree.SetText(view, text));
 						break;
@@ -394,7 +425,7 @@ namespace Android.Hosting
 				case "enter":
 					{
 						View view = Target(rest);
-						if (view == null)
+						if (view == null || Covered(view))
 							return;
 						Guard(() => ViewTree.PressEnter(view));
 						break;
@@ -487,7 +518,7 @@ namespace Android.Hosting
 			int n;
 			if (int.TryParse(what, out n))
 			{
-				if (n < 1 || n > numbered.Count)
+				if (n < 1 || n > Numbered.Count)
 				{
 					Write("error: no view numbered " + n + " on the screen");
 					return null;
@@ -495,7 +526,7 @@ namespace Android.Hosting
 				return numbered[n - 1];
 			}
 			string text = Unquote(what);
-			View view = ViewTree.FindByText(numbered, text);
+			View view = FindByText(text);
 			if (view == null)
 				Write("error: no view showing \"" + text + "\" on the screen");
 			return view;
@@ -529,7 +560,7 @@ namespace Android.Hosting
 			for (int count = words.Length; count >= 1; count--)
 			{
 				string name = string.Join(" ", words, 0, count);
-				View view = ViewTree.FindByText(numbered, name);
+				View view = FindByText(name);
 				if (view != null)
 				{
 					text = string.Join(" ", words, count, words.Length - count);
@@ -538,6 +569,58 @@ namespace Android.Hosting
 			}
 			Write("error: no field named by \"" + rest + "\" on the screen");
 			return null;
+		}
+
+		/// <summary>A view by its text or hint, looked for first in the dialog in front (what the user sees on top).</summary>
+		View FindByText(string text)
+		{
+			List<View> all = Numbered;
+			Dialog front = FrontDialog();
+			if (front != null)
+			{
+				View found = ViewTree.FindByText(all.Where(v => Root(v) == front.Window.Decor).ToList(), text);
+				if (found != null)
+					return found;
+			}
+			return ViewTree.FindByText(all, text);
+		}
+
+		static Dialog FrontDialog()
+		{
+			Activity top = ActivityStack.Top;
+			if (top == null)
+				return null;
+			List<Dialog> dialogs = Dialog.Showing(top);
+			return dialogs.Count > 0 ? dialogs[dialogs.Count - 1] : null;
+		}
+
+		static View Root(View view)
+		{
+			while (view.Parent is View)
+				view = (View)view.Parent;
+			return view;
+		}
+
+		/// <summary>
+		/// Whether a showing dialog lies over the view (dialogs are modal: only the topmost window takes touches).
+		/// A touch outside a dialog that cancels on outside touches cancels it, as on Android.
+		/// </summary>
+		bool Covered(View view)
+		{
+			Dialog front = FrontDialog();
+			if (front == null || Root(view) == front.Window.Decor)
+				return false;
+			if (front.CanceledOnTouchOutside)
+			{
+				Guard(front.Cancel);
+				Settle(SettleMilliseconds);
+				Screen();
+			}
+			else
+			{
+				Write("(a dialog is in front: only its views take touches)");
+			}
+			return true;
 		}
 
 		static string Unquote(string s)
@@ -549,7 +632,7 @@ namespace Android.Hosting
 
 		Android.Webkit.WebView VisibleWebView()
 		{
-			foreach (View view in numbered)
+			foreach (View view in Numbered)
 			{
 				Android.Webkit.WebView webView = view as Android.Webkit.WebView;
 				if (webView != null)

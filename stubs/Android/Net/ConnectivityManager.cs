@@ -44,10 +44,5 @@ namespace Android.Net
 		{
 			get { return isConnected; }
 		}
-
-		public bool IsConnectedOrConnecting
-		{
-			get { return isConnected; }
-		}
 	}
 }

@@ -67,23 +67,21 @@ namespace Android.Views
 
 		public virtual float Alpha { get; set; }
 		public virtual float TranslationX { get; set; }
-		public virtual float TranslationY { get; set; }
 
 		public OverScrollMode OverScrollMode { get; set; }
 		public bool VerticalScrollBarEnabled { get; set; }
-		public bool HorizontalScrollBarEnabled { get; set; }
 
 		#region Size (no layout runs, so measured and laid-out sizes stay 0)
 		public int MeasuredWidth { get; private set; }
 		public int MeasuredHeight { get; private set; }
 		public int Width { get { return Right - Left; } }
 		public int Height { get { return Bottom - Top; } }
-		public int Left { get; private set; }
-		public int Top { get; private set; }
-		public int Right { get; private set; }
+		internal int Left { get; private set; }
+		internal int Top { get; private set; }
+		internal int Right { get; private set; }
 		public int Bottom { get; private set; }
-		public int MinimumWidth { get; private set; }
-		public int MinimumHeight { get; private set; }
+		internal int MinimumWidth { get; private set; }
+		internal int MinimumHeight { get; private set; }
 
 		public void SetMinimumWidth(int minWidth)
 		{
@@ -114,9 +112,6 @@ namespace Android.Views
 		{
 		}
 
-		public void RequestLayout()
-		{
-		}
 		#endregion
 
 		#region Padding
@@ -183,9 +178,7 @@ namespace Android.Views
 			}
 		}
 
-		public bool IsFocused { get { return focused; } }
-
-		public bool HasFocus { get { return FindFocus() != null; } }
+		internal bool IsFocused { get { return focused; } }
 
 		// The device is always in touch mode, so a view takes focus only when focusable in touch mode.
 		public bool RequestFocus()
@@ -305,8 +298,8 @@ namespace Android.Views
 			return true;
 		}
 
-		// Offers a key to the KeyPress handlers (consumed unless a handler sets Handled to false), then to OnKeyDown/OnKeyUp.
-		public virtual bool DispatchKeyEvent(KeyEvent e)
+		// Offers a key to the KeyPress handlers (consumed unless a handler sets Handled to false); no default key handling follows.
+		internal bool DispatchKeyEvent(KeyEvent e)
 		{
 			EventHandler<KeyEventArgs> h = keyPress;
 			if (h != null)
@@ -316,20 +309,6 @@ namespace Android.Views
 				if (args.Handled)
 					return true;
 			}
-			if (e.Action == KeyEventActions.Down)
-				return OnKeyDown(e.KeyCode, e);
-			if (e.Action == KeyEventActions.Up)
-				return OnKeyUp(e.KeyCode, e);
-			return false;
-		}
-
-		public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
-		{
-			return false;
-		}
-
-		public virtual bool OnKeyUp(Keycode keyCode, KeyEvent e)
-		{
 			return false;
 		}
 		#endregion
@@ -338,12 +317,6 @@ namespace Android.Views
 		public bool Post(Action action)
 		{
 			Looper.MainLooper.Post(action);
-			return true;
-		}
-
-		public bool PostDelayed(Action action, long delayMillis)
-		{
-			Looper.MainLooper.PostDelayed(action, delayMillis);
 			return true;
 		}
 		#endregion
@@ -373,7 +346,7 @@ namespace Android.Views
 			}
 		}
 
-		public View RootView
+		internal View RootView
 		{
 			get
 			{
@@ -386,7 +359,7 @@ namespace Android.Views
 		#endregion
 
 		#region Animation
-		public Animation Animation { get { return animation; } }
+		internal Animation Animation { get { return animation; } }
 
 		// The end state a FillAfter animation leaves drawn over the view's own properties (cleared with the animation).
 		internal float? AnimationAlpha { get; set; }

@@ -65,7 +65,7 @@ namespace Android.Views
 		{
 		}
 
-		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
+		internal static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
 		{
 			MotionEvent e = new MotionEvent();
 			e.DownTime = downTime;
@@ -77,13 +77,10 @@ namespace Android.Views
 			return e;
 		}
 
-		public MotionEventActions Action { get; set; }
-		public MotionEventActions ActionMasked { get { return Action; } }
-		public long DownTime { get; private set; }
-		public long EventTime { get; private set; }
-		public int MetaState { get; private set; }
-		public float RawX { get { return x; } }
-		public float RawY { get { return y; } }
+		public MotionEventActions Action { get; private set; }
+		internal long DownTime { get; private set; }
+		internal long EventTime { get; private set; }
+		internal int MetaState { get; private set; }
 
 		public float GetX()
 		{
@@ -93,10 +90,6 @@ namespace Android.Views
 		public float GetY()
 		{
 			return y;
-		}
-
-		public void Recycle()
-		{
 		}
 
 		public override string ToString()
@@ -116,17 +109,12 @@ namespace Android.Views
 	{
 		Unknown = 0,
 		Back = 4,
-		Tab = 61,
-		Space = 62,
 		Enter = 66,
-		Del = 67,
-		Menu = 82,
-		Search = 84,
 	}
 
 	public partial class KeyEvent : Java.Lang.Object
 	{
-		public KeyEvent(KeyEventActions action, Keycode code)
+		internal KeyEvent(KeyEventActions action, Keycode code)
 		{
 			Action = action;
 			KeyCode = code;

@@ -101,7 +101,7 @@ namespace Android.Views
 				RemoveViewAt(index);
 		}
 
-		public virtual void RemoveViewAt(int index)
+		void RemoveViewAt(int index)
 		{
 			View v = Children[index];
 			Children.RemoveAt(index);
@@ -126,7 +126,7 @@ namespace Android.Views
 				f.ClearFocus();
 		}
 
-		public virtual void BringChildToFront(View child)
+		internal void BringChildToFront(View child)
 		{
 			if (Children.Remove(child))
 				Children.Add(child);
@@ -152,7 +152,9 @@ namespace Android.Views
 		}
 
 		// No layout runs, so there is no geometry to hit-test: a touch point is taken to lie on every
-		// visible container and on every visible view that fills its parent (MatchParent both ways).
+		// visible container and on every visible view that fills its parent (MatchParent both ways)
+		// (a tap by the device names its view: then only the views on the path to it count); a view of
+		// set width placed from the left edge counts only across its width.
 		// Children are offered the ACTION_DOWN topmost first; the one that consumes it receives the
 		// rest of the gesture, unless OnInterceptTouchEvent takes it over (the child then gets
 		// ACTION_CANCEL).
@@ -164,13 +166,18 @@ namespace Android.Views
 				touchTarget = null;
 			bool intercepted = OnInterceptTouchEvent(e);
 			bool handled;
-			if (e.Action == MotionEventActions.Down && !intercepted)
+			if (e.Action == MotionEventActions.Down)
 			{
+				HitChild = null;
 				for (int i = Children.Count - 1; i >= 0; i--)
 				{
 					View child = Children[i];
-					if (child.Visibility != ViewStates.Visible || !UnderPoint(child))
+					if (child.Visibility != ViewStates.Visible || !UnderPoint(child, e.GetX()))
 						continue;
+					if (HitChild == null)
+						HitChild = child;
+					if (intercepted)
+						break;
 					if (child.DispatchTouchEvent(e))
 					{
 						touchTarget = child;
@@ -195,11 +202,30 @@ namespace Android.Views
 			return handled;
 		}
 
-		static bool UnderPoint(View child)
+		// The topmost child under the current gesture's ACTION_DOWN, whether or not it took the gesture.
+		internal View HitChild { get; private set; }
+
+		static bool UnderPoint(View child, float x)
 		{
+			// A tap from the device goes to one view: only the views on its path are under the point.
+			HashSet<View> path = ViewTree.TouchPath;
+			if (path != null)
+				return path.Contains(child);
+			LayoutParams p = child.LayoutParameters;
+			// The one piece of geometry known without layout: a view of a set pixel width placed from
+			// its parent's left edge (as a slid-out panel is) spans its left margin plus translation.
+			int[] rules = p is Android.Widget.RelativeLayout.LayoutParams ? ((Android.Widget.RelativeLayout.LayoutParams)p).GetRules() : null;
+			bool fromLeft = p is Android.Widget.FrameLayout.LayoutParams || (rules != null
+				&& rules[(int)Android.Widget.LayoutRules.AlignParentRight] == 0 && rules[(int)Android.Widget.LayoutRules.CenterHorizontal] == 0
+				&& rules[(int)Android.Widget.LayoutRules.CenterInParent] == 0 && rules[(int)Android.Widget.LayoutRules.RightOf] == 0
+				&& rules[(int)Android.Widget.LayoutRules.LeftOf] == 0 && rules[(int)Android.Widget.LayoutRules.AlignRight] == 0);
+			if (fromLeft && p.Width >= 0)
+			{
+				float left = ((MarginLayoutParams)p).LeftMargin + child.TranslationX;
+				return x >= left && x < left + p.Width;
+			}
 			if (child is ViewGroup)
 				return true;
-			LayoutParams p = child.LayoutParameters;
 			return p != null && p.Width == LayoutParams.MatchParent && p.Height == LayoutParams.MatchParent;
 		}
 

@@ -141,14 +141,12 @@ namespace Android.Widget
 
 		public int Count { get { return adapter != null ? adapter.Count : 0; } }
 
-		public int SelectedItemPosition { get; private set; } = -1;
-
 		public void SmoothScrollToPosition(int position)
 		{
 			FirstVisiblePosition = Math.Max(0, Math.Min(position, Count - 1));
 		}
 
-		public int FirstVisiblePosition { get; private set; }
+		internal int FirstVisiblePosition { get; private set; }
 
 		// Item views come only from the adapter.
 		public override void AddView(View child, int index, ViewGroup.LayoutParams @params)
@@ -176,9 +174,35 @@ namespace Android.Widget
 			return new LayoutParams(p);
 		}
 
-		// A list takes the gesture (it scrolls), as Android's does.
+		// A list takes the gesture (it scrolls) and clicks the item under a tap, as Android's does.
+		View pressedItem;
+		float downX;
+		float downY;
+
 		public override bool OnTouchEvent(MotionEvent e)
 		{
+			switch (e.Action)
+			{
+				case MotionEventActions.Down:
+					pressedItem = HitChild;
+					downX = e.GetX();
+					downY = e.GetY();
+					break;
+				case MotionEventActions.Move:
+					if (Math.Abs(e.GetX() - downX) > 8 || Math.Abs(e.GetY() - downY) > 8)
+						pressedItem = null;
+					break;
+				case MotionEventActions.Up:
+					View item = pressedItem;
+					pressedItem = null;
+					int position = item != null ? PositionOf(item) : -1;
+					if (position >= 0 && adapter != null && adapter.IsEnabled(position))
+						PerformItemClick(item, position, adapter.GetItemId(position));
+					break;
+				case MotionEventActions.Cancel:
+					pressedItem = null;
+					break;
+			}
 			return true;
 		}
 

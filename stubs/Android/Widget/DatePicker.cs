@@ -22,18 +22,14 @@ namespace Android.Widget
 		public bool SpinnersShown { get; set; }
 		public bool CalendarViewShown { get; set; }
 
-		public int Year { get { return date.Year; } }
-		// 0-based, as Android's.
-		public int Month { get { return date.Month - 1; } }
-		public int DayOfMonth { get { return date.Day; } }
-
 		public DateTime DateTime
 		{
-			get { return new DateTime(Year, Month + 1, DayOfMonth); }
+			get { return date; }
 			set { UpdateDate(value.Year, value.Month - 1, value.Day); }
 		}
 
-		public void UpdateDate(int year, int month, int dayOfMonth)
+		// The month is 0-based, as Android's.
+		internal void UpdateDate(int year, int month, int dayOfMonth)
 		{
 			date = Clamp(new DateTime(year, 1, 1).AddMonths(month).AddDays(dayOfMonth - 1));
 		}

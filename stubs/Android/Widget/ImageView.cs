@@ -20,16 +20,6 @@ namespace Android.Widget
 			Drawable = drawable;
 		}
 
-		public virtual void SetImageBitmap(Bitmap bm)
-		{
-			SetImageDrawable(bm == null ? null : new BitmapDrawable(bm));
-		}
-
-		public ScaleType GetScaleType()
-		{
-			return scaleType;
-		}
-
 		ScaleType scaleType = ScaleType.FitCenter;
 
 		public void SetScaleType(ScaleType scaleType)

@@ -154,12 +154,7 @@ namespace Android.Widget
 				rules[(int)verb] = anchor;
 			}
 
-			public void RemoveRule(LayoutRules verb)
-			{
-				rules[(int)verb] = 0;
-			}
-
-			public int[] GetRules()
+			internal int[] GetRules()
 			{
 				return (int[])rules.Clone();
 			}
@@ -224,10 +219,10 @@ namespace Android.Widget
 			base.AddView(child, index, @params);
 		}
 
-		public int ScrollX { get; private set; }
-		public int ScrollY { get; private set; }
+		internal int ScrollX { get; private set; }
+		internal int ScrollY { get; private set; }
 
-		public void ScrollTo(int x, int y)
+		void ScrollTo(int x, int y)
 		{
 			ScrollX = Math.Max(0, x);
 			ScrollY = Math.Max(0, y);

@@ -58,13 +58,11 @@ namespace Android.Widget
 			hintTextColor = color;
 		}
 
-		public int CurrentHintTextColor { get { return hintTextColor.ToArgb(); } }
 
 		// The size in pixels.
-		public float TextSize
+		internal float TextSize
 		{
 			get { return paint.TextSize; }
-			set { SetTextSize(ComplexUnitType.Sp, value); }
 		}
 
 		public virtual void SetTextSize(ComplexUnitType unit, float size)
@@ -89,7 +87,7 @@ namespace Android.Widget
 
 		public GravityFlags Gravity { get; set; }
 
-		public bool SingleLine { get; private set; }
+		internal bool SingleLine { get; private set; }
 
 		public void SetSingleLine(bool singleLine)
 		{
@@ -98,7 +96,7 @@ namespace Android.Widget
 
 		public TextUtils.TruncateAt Ellipsize { get; set; }
 
-		public bool IncludeFontPadding { get; private set; }
+		internal bool IncludeFontPadding { get; private set; }
 
 		public void SetIncludeFontPadding(bool includepad)
 		{
@@ -109,7 +107,7 @@ namespace Android.Widget
 
 		public ImeAction ImeOptions { get; set; }
 
-		public bool CursorVisible { get; private set; }
+		internal bool CursorVisible { get; private set; }
 
 		public void SetCursorVisible(bool visible)
 		{

@@ -23,10 +23,9 @@ namespace Android.Graphics.Drawables
 		public virtual int IntrinsicWidth { get { return -1; } }
 		public virtual int IntrinsicHeight { get { return -1; } }
 
-		public Rect Bounds
+		internal Rect Bounds
 		{
 			get { return bounds; }
-			set { SetBounds(value.Left, value.Top, value.Right, value.Bottom); }
 		}
 
 		public void SetBounds(int left, int top, int right, int bottom)
@@ -34,21 +33,12 @@ namespace Android.Graphics.Drawables
 			bounds = new Rect(left, top, right, bottom);
 		}
 
-		public ColorFilter ColorFilter { get; private set; }
+		internal ColorFilter ColorFilter { get; private set; }
 
-		public void SetColorFilter(ColorFilter colorFilter)
-		{
-			ColorFilter = colorFilter;
-		}
-
+		// The filter applies when the drawable is drawn.
 		public void SetColorFilter(Color color, PorterDuff.Mode mode)
 		{
-			SetColorFilter(new PorterDuffColorFilter(color, mode));
-		}
-
-		public void ClearColorFilter()
-		{
-			ColorFilter = null;
+			ColorFilter = new PorterDuffColorFilter(color, mode);
 		}
 
 		public abstract void Draw(Canvas canvas);
@@ -128,12 +118,12 @@ namespace Android.Graphics.Drawables
 		{
 		}
 
-		public ShapeType Shape { get; private set; }
-		public Color Color { get; private set; }
-		public float CornerRadius { get; private set; }
-		public float[] CornerRadii { get; private set; }
-		public int StrokeWidth { get; private set; }
-		public Color StrokeColor { get; private set; }
+		internal ShapeType Shape { get; private set; }
+		internal Color Color { get; private set; }
+		internal float CornerRadius { get; private set; }
+		internal float[] CornerRadii { get; private set; }
+		internal int StrokeWidth { get; private set; }
+		internal Color StrokeColor { get; private set; }
 
 		public void SetShape(ShapeType shape)
 		{

@@ -24,25 +24,20 @@ namespace Android.Views.Animations
 			}
 		}
 
-		public long StartOffset { get; set; }
 		public bool FillBefore { get; set; }
 		public bool FillAfter { get; set; }
 
-		public bool HasStarted { get; private set; }
-		public bool HasEnded { get; private set; }
 
 		public event EventHandler<AnimationStartEventArgs> AnimationStart;
 		public event EventHandler<AnimationEndEventArgs> AnimationEnd;
 
 		internal virtual long TotalDuration
 		{
-			get { return StartOffset + Duration; }
+			get { return Duration; }
 		}
 
 		internal void Start(View view)
 		{
-			HasStarted = true;
-			HasEnded = false;
 			EventHandler<AnimationStartEventArgs> h = AnimationStart;
 			if (h != null)
 				h(this, new AnimationStartEventArgs(this));
@@ -50,7 +45,6 @@ namespace Android.Views.Animations
 
 		internal void Finish(View view)
 		{
-			HasEnded = true;
 			if (FillAfter)
 				ApplyEnd(view);
 			EventHandler<AnimationEndEventArgs> h = AnimationEnd;
@@ -137,8 +131,6 @@ namespace Android.Views.Animations
 			animations.Add(a);
 		}
 
-		public IList<Animation> Animations { get { return animations; } }
-
 		// A duration set on the set applies to every child, as Android does.
 		public override long Duration
 		{
@@ -166,8 +158,8 @@ namespace Android.Views.Animations
 			{
 				long longest = 0;
 				foreach (Animation a in animations)
-					longest = Math.Max(longest, durationSet ? a.StartOffset + base.Duration : a.TotalDuration);
-				return StartOffset + Math.Max(longest, durationSet ? base.Duration : 0);
+					longest = Math.Max(longest, durationSet ? base.Duration : a.TotalDuration);
+				return Math.Max(longest, durationSet ? base.Duration : 0);
 			}
 		}
 
