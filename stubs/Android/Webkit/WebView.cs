@@ -122,7 +122,7 @@ namespace Android.Webkit
 					using (StreamReader r = new StreamReader(s, Encoding.UTF8))
 						html = r.ReadToEnd();
 				}
-				catch (Exception e)
+				catch (Exception)
 				{
 					html = ErrorPage(url, "net::ERR_FILE_NOT_FOUND");
 				}
