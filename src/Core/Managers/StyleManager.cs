@@ -177,8 +177,9 @@ namespace quanerel.Core.Managers
 					{
 						if(edittedLine.Contains("/*"))
 						{
-							totalCleanStyles += edittedLine.Substring(0, edittedLine.IndexOf("/*"));
-							isComment = true;					
+							int commentEnd = edittedLine.IndexOf("*/", edittedLine.IndexOf("/*") + 2);
+							totalCleanStyles += edittedLine.Substring(0, edittedLine.IndexOf("/*")) + (commentEnd != -1 ? edittedLine.Substring(commentEnd + 2).Trim() : "");
+							isComment = commentEnd == -1;
 						}
 						else if(edittedLine.Contains("//"))
 						{
