@@ -450,5 +450,22 @@ namespace quanerel.Tests
 				Assert.Contains("(the app is in the background)", app.Screen);
 			}
 		}
+
+		[Fact]
+		public void TitleGlyphSetBeforeOrAfterShowingShowsItsCharacter()
+		{
+			using (AppSession app = new AppSession())
+			{
+				app.Home();
+				SubScreen screen = HomeScreen.Instance.LoadSubScreen("NavigationScreen", "rest/app/page/inbox", null);
+				screen.SetIconGlyph("Cog");
+				app.WaitFor("Welcome to quanerel");
+				Assert.Contains("TextView \"\u2699\"", app.Do("wait 400"));
+
+				screen.SetIconGlyph("Globe");
+				Assert.Contains("TextView \"\u2641\"", app.Do("screen"));
+				Assert.DoesNotContain("\"Globe\"", app.Screen);
+			}
+		}
 	}
 }
