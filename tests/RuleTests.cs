@@ -278,13 +278,18 @@ namespace quanerel.Tests
 			using (AppSession app = new AppSession())
 			{
 				app.Home();
+				app.Until(() => app.Requests("rest/nav/counts") > 0, 3000);
+				app.Do("wait 300");
 				HomeScreen.Instance.NavigationCountsLoaded(new JObject { ["inbox"] = 9, ["departments"] = 4, ["unknown"] = 1 });
 				app.Do("screen");
 				Assert.Equal(9, app.Count("Inbox"));
 				Assert.DoesNotContain("\"4\"", app.Screen);
 
-				// Counts reach the hidden screens of the stack too.
+				// A screen built later takes the counts already loaded, without asking again; counts
+				// reach the hidden screens of the stack too.
+				int refreshes = app.Requests("rest/nav/counts");
 				app.Open("Departments", "\"Support\"");
+				Assert.Equal(refreshes, app.Requests("rest/nav/counts"));
 				HomeScreen.Instance.NavigationCountsLoaded(new JObject { ["inbox"] = 7, ["sales"] = 5 });
 				app.Do("screen");
 				Assert.Equal(5, app.Count("Sales"));
