@@ -80,7 +80,7 @@ namespace quanerel.Core.Utilities
 			string cacheKey = method + " " + url + (method == "GET" ? "" : " " + form);
 
 			Task.Run(() => {
-				DataCache cached = (cacheMode == CachingMode.Normal || cacheMode == CachingMode.Persist) ? DataCache.Get(cacheKey) : null;
+				DataCache cached = Cached(cacheKey, cacheMode);
 				if (cached != null)
 				{
 					// A cached answer never reaches the server, so the session is kept alive apart.
@@ -132,7 +132,7 @@ namespace quanerel.Core.Utilities
 		private static byte[] Get(string url, CachingMode cacheMode)
 		{
 			string cacheKey = "GET " + url;
-			DataCache cached = (cacheMode == CachingMode.Normal || cacheMode == CachingMode.Persist) ? DataCache.Get(cacheKey) : null;
+			DataCache cached = Cached(cacheKey, cacheMode);
 			if (cached != null)
 				return cached.Data;
 
@@ -211,6 +211,14 @@ namespace quanerel.Core.Utilities
 				stream.CopyTo(memory);
 				return memory.ToArray();
 			}
+		}
+
+		/// <summary>
+		/// Normal and Persist answer from a stored copy; the other modes always fetch.
+		/// </summary>
+		private static DataCache Cached(string cacheKey, CachingMode cacheMode)
+		{
+			return (cacheMode == CachingMode.Normal || cacheMode == CachingMode.Persist) ? DataCache.Get(cacheKey) : null;
 		}
 
 		private static void Store(string cacheKey, CachingMode cacheMode, HttpWebResponse response, byte[] data)
