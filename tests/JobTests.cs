@@ -2,6 +2,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Newtonsoft.Json.Linq;
@@ -11,6 +12,7 @@ using quanerel.Core.Managers;
 using quanerel.Core.Utilities;
 using quanerel.norreVan.Screen;
 using quanerel.norreVan.Utilities;
+using SkiaSharp;
 using Xunit;
 
 namespace quanerel.Tests
@@ -312,6 +314,7 @@ namespace quanerel.Tests
 				app.Do("online");
 				app.Login();
 				app.Do("offline");
+				Assert.Throws<WebException>(() => HttpRequest.GetString(MobileApp.UrlManager.Get("home"), CachingMode.None));
 				Assert.True(MobileApp.AuthenticationManager.Authenticated());
 				app.Server.EndAllSessions();
 				Assert.True(MobileApp.AuthenticationManager.Authenticated());
@@ -485,6 +488,11 @@ namespace quanerel.Tests
 				ImageReference logo = ImageUtilities.Info((string)MobileApp.StyleManager.Get("Logo", "Image"), 48, -1);
 				Assert.Equal(new int[] { 48, 16 }, new int[] { logo.Width, logo.Height });
 				Assert.Equal(96, BitmapFactory.DecodeByteArray(ImageUtilities.GetBytes(logo.Image), 0, ImageUtilities.GetBytes(logo.Image).Length).Width);
+				SKBitmap white = new SKBitmap(4, 4);
+				white.Erase(SKColors.White);
+				byte[] png = white.Encode(SKEncodedImageFormat.Png, 100).ToArray();
+				Bitmap masked = ImageUtilities.ApplyMaskColor(BitmapFactory.DecodeByteArray(png, 0, png.Length), new Color(0, 128, 255));
+				Assert.Equal(new SKColor(0, 128, 255), SKBitmap.Decode(ImageUtilities.GetBytes(masked)).GetPixel(2, 2));
 
 				Assert.Equal("http://localhost:5252/rest/app/home", MobileApp.UrlManager.Get("home"));
 				Assert.Equal("http://localhost:5252/rest/lov/load/", MobileApp.UrlManager.Get("lov"));

@@ -196,7 +196,10 @@ namespace quanerel.norreVan.Utilities
             imageDrawable.SetColorFilter(color, PorterDuff.Mode.Multiply);
             
             // Create and return the masked bitmap
-            return ToBitmap(imageDrawable);
+            Bitmap masked = Bitmap.CreateBitmap(image.Width, image.Height, Bitmap.Config.Argb8888);
+            imageDrawable.SetBounds(0, 0, image.Width, image.Height);
+            imageDrawable.Draw(new Canvas(masked));
+            return masked;
         }
 
         public static Drawable ApplyMaskColor(Drawable image)

@@ -1,5 +1,6 @@
 // Stand-in for Android.Net.ConnectivityManager and NetworkInfo: the device's network, switched on and off by the device.
 using System;
+using System.Net;
 
 namespace Android.Net
 {
@@ -7,6 +8,8 @@ namespace Android.Net
 	{
 		static readonly ConnectivityManager instance = new ConnectivityManager();
 		static volatile bool connected = true;
+		// The process's own proxy while online; offline, requests go to a closed local port and fail to connect.
+		static readonly IWebProxy onlineProxy = WebRequest.DefaultWebProxy;
 
 		ConnectivityManager()
 		{
@@ -21,7 +24,11 @@ namespace Android.Net
 		internal static bool Connected
 		{
 			get { return connected; }
-			set { connected = value; }
+			set
+			{
+				connected = value;
+				WebRequest.DefaultWebProxy = value ? onlineProxy : new WebProxy("http://localhost:1/");
+			}
 		}
 
 		/// <summary>The active network, or null when there is none (as Android answers offline).</summary>
