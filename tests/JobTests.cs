@@ -288,6 +288,11 @@ namespace quanerel.Tests
 				app.WaitFor("Your session has expired.");
 				Assert.Contains("Your session has expired. Please log in again.", app.Screen);
 				Assert.Null(MobileApp.SessionKey);
+
+				// Logging in again after expiry on the home screen brings home back.
+				app.Do("tap OK");
+				app.Login();
+				Assert.Contains("Inbox", app.Screen);
 			}
 		}
 
@@ -487,6 +492,7 @@ namespace quanerel.Tests
 
 				ImageReference logo = ImageUtilities.Info((string)MobileApp.StyleManager.Get("Logo", "Image"), 48, -1);
 				Assert.Equal(new int[] { 48, 16 }, new int[] { logo.Width, logo.Height });
+				Assert.Null(ImageUtilities.Info("Images/missing.png").Image);
 				Assert.Equal(96, BitmapFactory.DecodeByteArray(ImageUtilities.GetBytes(logo.Image), 0, ImageUtilities.GetBytes(logo.Image).Length).Width);
 				SKBitmap white = new SKBitmap(4, 4);
 				white.Erase(SKColors.White);

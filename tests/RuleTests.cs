@@ -89,6 +89,11 @@ namespace quanerel.Tests
 				styles.Parse("T2 { Height: 1; } /* one line */\nT3 { Height: 2; }");
 				Assert.Equal(2, styles.Get("T2", "Height"));
 				Assert.Equal(4, styles.Get("T3", "Height"));
+
+				// The "//" of an absolute image address is no comment.
+				styles.Parse("T4 { Image: http://localhost:5252/rest/files/logo.png; Height: 3; }");
+				Assert.EndsWith("logo.png", (string)styles.Get("T4", "Image"));
+				Assert.Equal(6, styles.Get("T4", "Height"));
 			}
 		}
 
@@ -122,7 +127,7 @@ namespace quanerel.Tests
 			using (AppSession app = new AppSession())
 			{
 				app.Home();
-				string text = null, json = null, bytes = null, blank = null, noSuccess = null;
+				string text = null, json = null, bytes = null, blank = null, noSuccess = null, upload = null;
 				MobileApp.RequestManager.GetString("rest/app/page/nothing", (s, t, m) => text = s + "|" + m + "|" + t.Length);
 				MobileApp.RequestManager.GetJSON("rest/app/page/nothing", (s, j, m) => json = s + "|" + m);
 				MobileApp.RequestManager.GetByte("rest/files/nothing.png", (s, d, m) => bytes = s + "|" + m);
@@ -130,12 +135,14 @@ namespace quanerel.Tests
 				string cached = MobileApp.UrlManager.GetFullUrl("rest/blank");
 				DataCache.Set("GET " + cached, new byte[] { 32, 10 }, false);
 				MobileApp.RequestManager.GetString(cached, (s, t, m) => blank = s + "|" + m, CachingMode.Normal);
-				app.Until(() => text != null && json != null && bytes != null && blank != null && noSuccess != null, 5000);
+				MobileApp.RequestManager.UploadGetString("rest/files/nothing", new byte[] { 1 }, "a.bin", (s, t, m) => upload = s + "|" + m);
+				app.Until(() => text != null && json != null && bytes != null && blank != null && noSuccess != null && upload != null, 5000);
 
 				string failed = MobileApp.LanguageManager.Get("error.requestFailed");
-				Assert.Equal("True|" + failed + "|" + "{\"success\":false,\"message\":\"There is no page named nothing.\"}".Length, text);
+				Assert.Equal("False|" + failed + "|" + "{\"success\":false,\"message\":\"There is no page named nothing.\"}".Length, text);
 				Assert.Equal("False|There is no page named nothing.", json);
-				Assert.Equal("True|" + failed, bytes);
+				Assert.Equal("False|" + failed, bytes);
+				Assert.Equal("False|" + failed, upload);
 				Assert.Equal("False|" + failed + "|True", noSuccess);
 				Assert.Equal("False|" + failed, blank);
 
@@ -314,6 +321,19 @@ namespace quanerel.Tests
 				Assert.Equal(new Color(1, 1, 1), background("a"));
 				Assert.Equal("Beta", menu.SelectedItem.Name);
 				Assert.Null(menu.GetMenuItem("zzz").Id);
+
+				// Laid out the other way, the entries lose the old way's spacing.
+				menu.ItemLayout = ListMenuLayout.Horitonzal;
+				Assert.Equal(0, ((Android.Widget.LinearLayout.LayoutParams)menu.GetMenuItem("b").Element.LayoutParameters).TopMargin);
+
+				// Without a styled background, deselection restores none, not the selected colour.
+				MobileApp.StyleManager.Parse("BareItem { BackgroundColor: none; }\nBareItemSelected { BackgroundColor: 9,9,9; }");
+				ListMenu bare = new ListMenu(HomeScreen.Instance, JArray.Parse("[{ id: 'a', name: 'Gamma', selected: true }, { id: 'b', name: 'Delta' }]")) { Styles = "Menu ListMenu Bare" };
+				bare.Render(HomeScreen.Instance.Layout);
+				HomeScreen.Instance.Layout.AddView(bare);
+				app.Do("screen");
+				app.Do("tap Delta");
+				Assert.Equal(Color.Transparent, ((ColorDrawable)bare.GetMenuItem("a").Element.Background).Color);
 			}
 		}
 
@@ -387,6 +407,29 @@ namespace quanerel.Tests
 					"date False "
 				}, answers);
 				Assert.DoesNotContain("-- dialog", app.Do("wait 200"));
+
+				// Shown twice, or hidden, before it exists; back in the app after leaving it; without
+				// actions or options: no fault, and Presented once.
+				AlertDialog alert = new AlertDialog(screen);
+				int presented = 0;
+				alert.Presented += (sender, e) => presented++;
+				alert.Toggle(true);
+				alert.Toggle(true);
+				app.Do("background");
+				app.Do("foreground");
+				Assert.Equal(1, presented);
+				app.Do("tap OK");
+				AlertDialog hidden = new AlertDialog(screen);
+				hidden.Toggle(true);
+				hidden.Toggle(false);
+				Assert.DoesNotContain("-- dialog", app.Do("wait 200"));
+				new ActionBox(screen) { Styles = "Dialog ActionDialog" }.Toggle(true);
+				app.Do("screen");
+				app.Do("tap Cancel");
+				new ComboBox(screen) { Styles = "Dialog SelectDialog" }.Toggle(true);
+				app.Do("screen");
+				app.Do("tap Cancel");
+				Assert.DoesNotContain(app.Device.Reports, r => r.StartsWith("exception:"));
 			}
 		}
 

@@ -58,7 +58,10 @@ namespace quanerel.Core.Managers
 				ProcessResponse(JObject.Parse(HttpRequest.GetString(key == null ? MobileApp.UrlManager.Get("commonLovs") : MobileApp.UrlManager.Get("lov") + key)));
 				if(callback != null) callback(key != null ? Lovs[key] : null);
 			}
-			catch(Exception ex) {}
+			catch(Exception ex)
+			{
+				if(callback != null) callback(null);
+			}
 		}
 		
 		public void LoadAsync()
@@ -112,10 +115,14 @@ namespace quanerel.Core.Managers
 					});
 				}
 				
-				if(Lovs.ContainsKey(kv.Key))
-					Lovs[kv.Key] = lov;
-				else
-					Lovs.Add(kv.Key, lov);
+				// The common lists load on a pool thread while screens read them.
+				lock(Lovs)
+				{
+					if(Lovs.ContainsKey(kv.Key))
+						Lovs[kv.Key] = lov;
+					else
+						Lovs.Add(kv.Key, lov);
+				}
 			}
 		}
 		
@@ -125,12 +132,15 @@ namespace quanerel.Core.Managers
 		}
 		public List<LovItem> Get(string key, bool persist)
 		{
-			if(!Lovs.ContainsKey(key)) Load(key);
-			if(!Lovs.ContainsKey(key)) return null;
-			
-			List<LovItem> returnValue = Lovs[key];
-			if(!persist) Lovs.Remove(key);
-			return returnValue;
+			if(!Exists(key)) Load(key);
+			lock(Lovs)
+			{
+				if(!Lovs.ContainsKey(key)) return null;
+				
+				List<LovItem> returnValue = Lovs[key];
+				if(!persist) Lovs.Remove(key);
+				return returnValue;
+			}
 		}
 		
 		public JArray GetJArray(string key)
@@ -157,7 +167,7 @@ namespace quanerel.Core.Managers
 		}
 		public bool Exists(string key)
 		{
-			return Lovs.ContainsKey(key);
+			lock(Lovs) return Lovs.ContainsKey(key);
 		}
 		
 		public static JArray ToJArray(List<LovItem> lov)

@@ -68,16 +68,16 @@ namespace quanerel.Core.Managers
         /// </summary>
         public HttpWebRequest GetString(string method, string url, Dictionary<string, string> parameters, Action<bool, string, string> callback, CachingMode cacheMode, bool keepAlive)
         {
-            // An exception thrown while starting the request is reported to the callback at once,
+            // An exception thrown while starting the request is reported to the callback, if any, at once,
             // without the session check. The method then returns null instead of a request, so
             // callers must allow for a null return.
             try
             {
                 return quanerel.Core.Utilities.HttpRequest.Send(method, MobileApp.UrlManager.GetFullUrl(url), parameters, (response, responseText) =>
                 {
-                    // success depends only on the body holding non-whitespace text. For example, a
-                    // 200 reply whose body is "  " gives false, and a 404 reply with an HTML page
-                    // gives true.
+                    // success depends on the body holding non-whitespace text. For example, a 200
+                    // reply whose body is "  " gives false. A non-200 reply is reported as a
+                    // failure below, whatever its body.
                     bool success = (responseText != null && responseText.Trim() != "");
                     string message = "";
                     // With a null callback the request is still sent, and the reply is dropped.
@@ -95,11 +95,10 @@ namespace quanerel.Core.Managers
                             // or release resources.
                             MobileApp.MainScreen.ValidateSession((bool valid) =>
                             {
-                                // success is passed unchanged, so a 500 reply with an error page
-                                // in its body arrives as success true together with the localized
-                                // error message.
+                                // A 500 reply with an error page in its body arrives as a
+                                // failure, with the body and the localized error message.
                                 if (valid)
-                                    callback(success, responseText, message);
+                                    callback(false, responseText, message);
                             });
                         }
                         else
@@ -107,7 +106,7 @@ namespace quanerel.Core.Managers
                     }
                 }, cacheMode, keepAlive);
             }
-            catch (Exception) { callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
+            catch (Exception) { if (callback != null) callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
         }
         /// <summary>
         /// JSON overloads use the same defaults as GetString: "GET", null parameters, and the
@@ -186,7 +185,7 @@ namespace quanerel.Core.Managers
                     }
                 }, cacheMode, keepAlive);
             }
-            catch (Exception) { callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
+            catch (Exception) { if (callback != null) callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
         }
         /// <summary>
         /// Byte overloads use the same defaults as GetString.
@@ -227,15 +226,15 @@ namespace quanerel.Core.Managers
                     string message = "";
                     if (callback != null)
                     {
-                        // A non-200 status with bytes in the body reaches the callback as success
-                        // true along with the error message, provided the session is valid.
+                        // A non-200 status with bytes in the body reaches the callback as a
+                        // failure along with the error message, provided the session is valid.
                         if ((response != null && response.StatusCode != HttpStatusCode.OK) || success == false)
                         {
                             message = MobileApp.LanguageManager.Get("error.requestFailed");
                             MobileApp.MainScreen.ValidateSession((bool valid) =>
                             {
                                 if (valid)
-                                    callback(success, responseBinary, message);
+                                    callback(false, responseBinary, message);
                             });
                         }
                         else
@@ -243,7 +242,7 @@ namespace quanerel.Core.Managers
                     }
                 }, cacheMode, keepAlive);
             }
-            catch (Exception) { callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
+            catch (Exception) { if (callback != null) callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
         }
         #endregion
         #region Upload Functions
@@ -282,15 +281,15 @@ namespace quanerel.Core.Managers
                     string message = "";
                     if (callback != null)
                     {
-                        // Only status 200 skips the session check. A non-200 reply with text still
-                        // arrives with success true.
+                        // Only status 200 skips the session check. A non-200 reply with text
+                        // arrives as a failure.
                         if ((response != null && response.StatusCode != HttpStatusCode.OK) || success == false)
                         {
                             message = MobileApp.LanguageManager.Get("error.requestFailed");
                             MobileApp.MainScreen.ValidateSession((bool valid) =>
                             {
                                 if (valid)
-                                    callback(success, responseText, message);
+                                    callback(false, responseText, message);
                             });
                         }
                         else
@@ -298,7 +297,7 @@ namespace quanerel.Core.Managers
                     }
                 });
             }
-            catch (Exception) { callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
+            catch (Exception) { if (callback != null) callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
         }
         public HttpWebRequest UploadGetJSON(string url, byte[] source, string filename, Action<bool, JObject, string> callback)
         { return this.UploadGetJSON("PUT", url, source, null, filename, null, callback); }
@@ -359,7 +358,7 @@ namespace quanerel.Core.Managers
                     }
                 });
             }
-            catch (Exception) { callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
+            catch (Exception) { if (callback != null) callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
         }
         public HttpWebRequest UploadGetByte(string url, byte[] source, string filename, Action<bool, byte[], string> callback)
         { return this.UploadGetByte("PUT", url, source, null, filename, null, callback); }
@@ -397,7 +396,7 @@ namespace quanerel.Core.Managers
                             MobileApp.MainScreen.ValidateSession((bool valid) =>
                             {
                                 if (valid)
-                                    callback(success, responseBinary, message);
+                                    callback(false, responseBinary, message);
                             });
                         }
                         else
@@ -405,7 +404,7 @@ namespace quanerel.Core.Managers
                     }
                 });
             }
-            catch (Exception) { callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
+            catch (Exception) { if (callback != null) callback(false, null, MobileApp.LanguageManager.Get("error.requestFailed")); return null; }
         }
         #endregion
     }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Drawing;
 using System.Timers;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 using quanerel.Core.Utilities;
 using quanerel.Core.DataSources;
@@ -181,9 +182,10 @@ namespace quanerel.Core.Managers
 							totalCleanStyles += edittedLine.Substring(0, edittedLine.IndexOf("/*")) + (commentEnd != -1 ? edittedLine.Substring(commentEnd + 2).Trim() : "");
 							isComment = commentEnd == -1;
 						}
-						else if(edittedLine.Contains("//"))
+						else if(Regex.IsMatch(edittedLine, "(?<!:)//"))
 						{
-							totalCleanStyles += edittedLine.Substring(0, edittedLine.IndexOf("//"));
+							// A "//" right after ':' belongs to an address such as http://, not a comment.
+							totalCleanStyles += edittedLine.Substring(0, Regex.Match(edittedLine, "(?<!:)//").Index);
 						}
 						else
 						{
@@ -341,7 +343,8 @@ namespace quanerel.Core.Managers
 									}
 									else if(DimensionStyles.Contains(key))
 									{
-										Add(style, key, float.Parse(val).GetDP());
+										// -1 is a marker (a position left unchanged), not a length, so it is not scaled.
+										Add(style, key, val == "-1" ? -1 : float.Parse(val).GetDP());
 									}
 									else if(FloatStyles.Contains(key))
 									{
@@ -959,15 +962,15 @@ namespace quanerel.Core.Managers
 					}
 					
 					// Alignment applies only when no Left or Right position is set, and it adds a
-					// rule to the RelativeLayout params. The default is AlignLeft; "center" and
-					// "right" map as shown.
+					// rule to the RelativeLayout params. The default is AlignParentLeft; "center"
+					// and "right" map as shown.
 					if(parentView is RelativeLayout && styles.ContainsKey("HorizontalAlignment"))
 					{	
 						if(!styles.ContainsKey("Left") || styles["Left"] == null)
 						{
 							if(!styles.ContainsKey("Right") || styles["Right"] == null)
 							{
-								LayoutRules alignment = LayoutRules.AlignLeft;
+								LayoutRules alignment = LayoutRules.AlignParentLeft;
 								if(((string)styles["HorizontalAlignment"]).ToUpper() == "CENTER")
 									alignment = LayoutRules.CenterHorizontal;
 								else if(((string)styles["HorizontalAlignment"]).ToUpper() == "RIGHT")

@@ -31,11 +31,12 @@ namespace quanerel.norreVan.Screen {
 				VerticalScrollBarEnabled = false
 			};
 			// Touching the scroller hides the keyboard, since the scroller's touches do not reach
-			// the activity's OnTouchEvent.
+			// the activity's OnTouchEvent; the touch is left unhandled so the scroller still scrolls.
 			ContentScroller.Touch += (sender, e) => {
 				if (e.Event.Action == MotionEventActions.Down) {
 					HideKeyboard();
 				}
+				e.Handled = false;
 			};
 			Layout.AddView(ContentScroller);
 

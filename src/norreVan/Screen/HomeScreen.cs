@@ -337,6 +337,7 @@ namespace quanerel.norreVan.Screen
 			}
 			// The stack is empty after logout, so the next home load starts as a first run.
 			SubScreens.Clear ();
+			CurrentScreen = null;
 			
 			GC.Collect (GC.MaxGeneration);
 			

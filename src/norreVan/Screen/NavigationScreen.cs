@@ -99,7 +99,7 @@ namespace quanerel.norreVan.Screen
 				((RelativeLayout.LayoutParams) NavigationMenu.LayoutParameters).Width = -1;
 				
 				// make the menu size just itself
-				((RelativeLayout.LayoutParams) NavigationMenu.LayoutParameters).Width = -2;
+				((RelativeLayout.LayoutParams) NavigationMenu.LayoutParameters).Height = -2;
 				
 				// show the menu
 				ContentScroller.AddView(NavigationMenu);

@@ -264,7 +264,7 @@ namespace quanerel.norreVan.Screen
 
 					if (ContentType == "JSON")
 					{
-						Requests.Add(MobileApp.RequestManager.GetJSON(CurrentContentUrl, delegate(bool success, JObject json, string message)
+						lock (Requests) Requests.Add(MobileApp.RequestManager.GetJSON(CurrentContentUrl, delegate(bool success, JObject json, string message)
 						{
 							RunOnMainThread(delegate
 							{
@@ -291,7 +291,7 @@ namespace quanerel.norreVan.Screen
 					}
 					else
 					{
-						Requests.Add(MobileApp.RequestManager.GetString(CurrentContentUrl, delegate(bool success, string responseText, string message)
+						lock (Requests) Requests.Add(MobileApp.RequestManager.GetString(CurrentContentUrl, delegate(bool success, string responseText, string message)
 						{
 							RunOnMainThread(delegate
 							{
@@ -426,6 +426,7 @@ namespace quanerel.norreVan.Screen
 			try
 			{
 				if (Requests != null)
+				lock (Requests)
 				{
 					foreach (var request in Requests)
 					{

@@ -184,10 +184,10 @@ namespace quanerel.norreVan.Screen {
 		public void ShowKeyboard (EditText textField) {
 			textField.RequestFocus();
 			InputMethodManager inputMethodManager = (InputMethodManager)GetSystemService(InputMethodService);
-			inputMethodManager.ShowSoftInput(textField, ShowFlags.Forced);
-			// Both the explicit show and the forced toggle are issued to request the soft keyboard
-			// for the field.
-			inputMethodManager.ToggleSoftInput (ShowFlags.Forced, HideSoftInputFlags.ImplicitOnly);
+			// The forced toggle is issued only when the explicit show was refused, since toggling
+			// after a successful show would close the keyboard again.
+			if (!inputMethodManager.ShowSoftInput(textField, ShowFlags.Forced))
+				inputMethodManager.ToggleSoftInput (ShowFlags.Forced, HideSoftInputFlags.ImplicitOnly);
 		}
 
 		/// <summary>

@@ -79,6 +79,8 @@ namespace quanerel.norreVan.Utilities
             var imageRef = new ImageReference();
             imageRef.Path = path;
             imageRef.Image = GetBitmap(path);
+            // A missing or undecodable file gives a reference without an image or size.
+            if (imageRef.Image == null) return imageRef;
 
             var scaleSize = Scale(imageRef.Image.Width, imageRef.Image.Height, desiredWidth, desiredHeight, desiredDimensionType);
             imageRef.Width = scaleSize[0];

@@ -32,6 +32,8 @@ namespace quanerel.norreVan.Widget
         protected int ActionsMaxHeight;
         protected int ActionHeight;
 
+        public ActionBox() { }
+
         public ActionBox(Activity activity) : base(activity)
         {
         }
@@ -69,8 +71,8 @@ namespace quanerel.norreVan.Widget
 
             StyleManager.ApplyStyles(ListView, "ActionDialogActions", ListViewContainer);
 
-            // Actions must be set before layout, because the adapter sizes its view cache from
-            // Actions.Count.
+            // The adapter sizes its view cache from Actions.Count (none while Actions is unset),
+            // so SetActions after layout gives a new adapter.
             ListView.Adapter = new ActionBoxAdapter(this, Actions);
             ListViewContainer.AddView(ListView);
 
@@ -109,7 +111,7 @@ namespace quanerel.norreVan.Widget
                 // an emptied array.
                 ListView.Adapter = null;
 
-                Actions.Clear();
+                if (Actions != null) Actions.Clear();
                 Actions = null;
 
                 System.GC.Collect(0);
@@ -164,7 +166,7 @@ namespace quanerel.norreVan.Widget
                 ActionBox = actionBox;
                 Actions = actions;
 
-                ActionViews = new TextView[Actions.Count];
+                ActionViews = new TextView[Actions != null ? Actions.Count : 0];
             }
    
             public override int Count {

@@ -41,6 +41,8 @@ namespace quanerel.norreVan.Widget
         protected int SelectedPosition = -1;
 
 
+        public ComboBox() { }
+
         public ComboBox(Activity activity) : base(activity) { }
 
 
@@ -115,7 +117,7 @@ namespace quanerel.norreVan.Widget
             Dismissed += delegate
             {
                 ListView.Adapter = null;
-                Options.Clear();
+                if (Options != null) Options.Clear();
                 Options = null;
 
                 GC.Collect(0);

@@ -35,6 +35,8 @@ namespace quanerel.norreVan.Widget
         protected DateTime MaximumDate = DateTime.MaxValue;
 
 
+        public DatePicker() { }
+
         public DatePicker(Activity activity) : base(activity) { }
 
 

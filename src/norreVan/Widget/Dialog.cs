@@ -40,10 +40,15 @@ namespace quanerel.norreVan.Widget
 
 		protected Boolean Initialized;
 		protected Boolean Showing;
+		protected Boolean ShowPending;
 		protected String TitleText = "";
 
 		public event EventHandler Presented;
 		public event EventHandler Dismissed;
+
+		// The platform re-creates a shown dialog fragment through this constructor.
+		public Dialog() {
+		}
 
 		public Dialog( Activity activity ) {
 			ParentActivity = activity;
@@ -75,12 +80,14 @@ namespace quanerel.norreVan.Widget
 			Dialog.Window.SetLayout(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
 			// Showing the fragment makes the platform display the dialog; if Toggle(false) came in
 			// between, it is hidden again here. The Presented event for a first show is raised
-			// here, because Toggle skips it while the dialog is still being created.
+			// here, because Toggle skips it while the dialog is still being created; a later start
+			// (coming back to the app) raises none.
 			if( !Showing ) {
 				Dialog.Hide();
-			} else {
+			} else if( ShowPending ) {
 				OnPresented(new EventArgs());
 			}
+			ShowPending = false;
 		}
 
 		public override Android.Views.View OnCreateView( LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState )
@@ -201,25 +208,29 @@ namespace quanerel.norreVan.Widget
 
 			Showing = showDialog;
 			// The keyboard is hidden after 100 ms, which gives the closing dialog time to release
-			// focus.
+			// focus. Before the fragment is attached, the activity it was made for does this.
 			if( !Showing ) {
-				((quanerelScreenActivity)Activity).SetTimeout(100, true, ((quanerelScreenActivity)Activity).HideKeyboard);
+				((quanerelScreenActivity)(Activity ?? ParentActivity)).SetTimeout(100, true, ((quanerelScreenActivity)(Activity ?? ParentActivity)).HideKeyboard);
 			}
 
 			if( Showing ) {
 				// On the first show the dialog does not exist yet, so the fragment is shown under
-				// its type name as the tag. Presented is then raised from OnStart rather than
-				// here.
+				// its type name as the tag, once until it starts. Presented is then raised from
+				// OnStart rather than here.
 				if( Dialog == null || Window == null ) {
-					Show(ParentActivity.FragmentManager, GetType().ToString());
+					if( !ShowPending ) {
+						Show(ParentActivity.FragmentManager, GetType().ToString());
+					}
+					ShowPending = true;
 					DialogJustCreated = true;
 				} else {
 					Dialog.Show();
 				}
 			} else {
-				// Calling this before the dialog has ever been shown would fail, because Dialog is
-				// still null.
-				Dialog.Hide();
+				// Before the dialog is created there is nothing to hide; OnStart hides it then.
+				if( Dialog != null ) {
+					Dialog.Hide();
+				}
 			}
 
 			if( !DialogJustCreated ) {
@@ -278,6 +289,10 @@ namespace quanerel.norreVan.Widget
 
 		protected String MessageText = "";
 
+		public AlertDialog()
+		{
+		}
+
 		public AlertDialog( Activity activity )
 			: base(activity)
 		{
@@ -314,6 +329,10 @@ namespace quanerel.norreVan.Widget
 	public class ConfirmDialog : AlertDialog
 	{
 		protected Button CancelButton;
+
+		public ConfirmDialog()
+		{
+		}
 
 		public ConfirmDialog( Activity activity )
 			: base(activity)
@@ -369,6 +388,10 @@ namespace quanerel.norreVan.Widget
 
 		protected String MessageText = "";
 		protected String InputFieldValue = "";
+
+		public PromptDialog()
+		{
+		}
 
 		public PromptDialog( Activity activity )
 			: base(activity)

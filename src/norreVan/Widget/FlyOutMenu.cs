@@ -231,6 +231,9 @@ namespace quanerel.norreVan.Widget
                         translateAnimation.FillBefore = translateAnimation.FillAfter = true;
                         translateAnimation.AnimationEnd += delegate
                         {
+                            // The filled end offset is cleared, or it would stay on top of the
+                            // real translation and push the next drag a menu width further out.
+                            MenuContainer.ClearAnimation();
                             MenuContainer.TranslationX = MenuX;
                             // The whole layout is hidden only after the slide-out finishes, so the
                             // closing animation stays visible.

@@ -99,7 +99,8 @@ namespace quanerel.norreVan.Widget
                 {
                     // Calculate the proper number of columns
                     var columns = (int)Math.Floor((double)( MeasuredWidth / (ColumnWidth + (HorizontalSpacing * 2)) ));
-                    Padding.Add(HomeScreen.Instance.Resources.Configuration.Orientation, MeasuredWidth - (columns * (ColumnWidth + (HorizontalSpacing * 2))));
+                    // The leftover width is split between the two sides.
+                    Padding.Add(HomeScreen.Instance.Resources.Configuration.Orientation, (MeasuredWidth - (columns * (ColumnWidth + (HorizontalSpacing * 2)))) / 2);
                 }
 
                 if (PaddingLeft != Padding[HomeScreen.Instance.Resources.Configuration.Orientation])
@@ -136,8 +137,8 @@ namespace quanerel.norreVan.Widget
 
             public override Android.Views.View GetView(int position, Android.Views.View convertView, Android.Views.ViewGroup parent)
             {
-                // Return the item if it already exists
-                if (convertView != null) return convertView;
+                // Return the item if the recycled view is already this position's item
+                if (convertView != null && convertView == MenuItems[position].Element) return convertView;
 
                 MenuItems[position].Element.LayoutParameters = new AbsListView.LayoutParams(MenuItems[position].Element.LayoutParameters);
 

@@ -23,6 +23,18 @@ namespace quanerel.norreVan.Widget
         public ListMenuLayout ItemLayout { 
             get { return itemLayout; }
             set {
+                // Entries after the first carry the old orientation's spacing as a margin; it is
+                // taken off before they are laid out the other way.
+                if (Initialized && itemLayout != value)
+                {
+                    for (int i = 1; i < MenuItemsList.Count; i++)
+                    {
+                        if (itemLayout == ListMenuLayout.Horitonzal)
+                            ((LinearLayout.LayoutParams)MenuItemsList[i].Element.LayoutParameters).LeftMargin = 0;
+                        else
+                            ((LinearLayout.LayoutParams)MenuItemsList[i].Element.LayoutParameters).TopMargin = 0;
+                    }
+                }
                 itemLayout = value;
                 // Before Render there is no container yet; the orientation is applied when Render
                 // creates it.

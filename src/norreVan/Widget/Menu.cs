@@ -245,6 +245,12 @@ namespace quanerel.norreVan.Widget
                 menuItem.Element.Tag = (int)item["tag"];
             }
             quanerel.Core.MobileApp.StyleManager.ApplyStyles(menuItem.Element, StyleNames["Item"] + " " + StyleNames["Item" + itemNumber], MenuItemsContainer != null ? (ViewGroup)MenuItemsContainer : (ViewGroup)this);
+            // Without a styled background the entry's default is transparent, so a selected
+            // colour set later is not taken as the colour to restore on deselect.
+            if (!menuItem.Element.DefaultBackgroundColorSet)
+            {
+                menuItem.Element.DefaultBackgroundColor = Color.Transparent;
+            }
             
             //Create the icon if available
             if (item["icon"] != null || item["glyphIcon"] != null)
@@ -619,6 +625,9 @@ namespace quanerel.norreVan.Widget
         
         public TextView(Context context) : base(context)
         {
+            // The size the view starts with (the theme's) is the baseline until one is set.
+            OriginalTextSizeUnit = Android.Util.ComplexUnitType.Px;
+            OriginalTextSize = TextSize;
         }
 
         protected override void OnTextChanged(Java.Lang.ICharSequence text, int startRange, int lengthBefore, int lengthAfter)

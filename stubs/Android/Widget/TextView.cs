@@ -60,7 +60,7 @@ namespace Android.Widget
 
 
 		// The size in pixels.
-		internal float TextSize
+		public float TextSize
 		{
 			get { return paint.TextSize; }
 		}
