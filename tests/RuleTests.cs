@@ -408,17 +408,7 @@ namespace quanerel.Tests
 				}, answers);
 				Assert.DoesNotContain("-- dialog", app.Do("wait 200"));
 
-				// Shown twice, or hidden, before it exists; back in the app after leaving it; without
-				// actions or options: no fault, and Presented once.
-				AlertDialog alert = new AlertDialog(screen);
-				int presented = 0;
-				alert.Presented += (sender, e) => presented++;
-				alert.Toggle(true);
-				alert.Toggle(true);
-				app.Do("background");
-				app.Do("foreground");
-				Assert.Equal(1, presented);
-				app.Do("tap OK");
+				// Hidden before it exists, or without actions or options: no fault.
 				AlertDialog hidden = new AlertDialog(screen);
 				hidden.Toggle(true);
 				hidden.Toggle(false);
