@@ -96,10 +96,10 @@ namespace quanerel.norreVan.Screen
 				};
 				
 				// make the menu full-width
-				((RelativeLayout.LayoutParams) NavigationMenu.LayoutParameters).Width = -1;
+				((RelativeLayout.LayoutParams) NavigationMenu.LayoutParameters).Width = ViewGroup.LayoutParams.MatchParent;
 				
 				// make the menu size just itself
-				((RelativeLayout.LayoutParams) NavigationMenu.LayoutParameters).Height = -2;
+				((RelativeLayout.LayoutParams) NavigationMenu.LayoutParameters).Height = ViewGroup.LayoutParams.WrapContent;
 				
 				// show the menu
 				ContentScroller.AddView(NavigationMenu);

@@ -51,7 +51,7 @@ namespace quanerel.norreVan.Screen {
 			// made this way get distinct ids.
 			Layout = new quanerelScreenFragmentLayout(quanerelActivity) {
 				Id = ++MobileApp.ViewIDs,
-				LayoutParameters = new RelativeLayout.LayoutParams(-1, -1)
+				LayoutParameters = new RelativeLayout.LayoutParams(RelativeLayout.LayoutParams.MatchParent, RelativeLayout.LayoutParams.MatchParent)
 			};
 			Layout.SetBackgroundColor(Color.Transparent);
 			

@@ -57,7 +57,7 @@ namespace quanerel.norreVan.Widget
             if (MenuItemsContainer == null)
             {
                 MenuItemsContainer = new LinearLayout(this.Context);
-                MenuItemsContainer.LayoutParameters = new LinearLayout.LayoutParams(-2,-2);
+                MenuItemsContainer.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                 ((LinearLayout)MenuItemsContainer).Orientation = ItemLayout == ListMenuLayout.Horitonzal ? Orientation.Horizontal : Orientation.Vertical;
             }
 

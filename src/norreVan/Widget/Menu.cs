@@ -291,11 +291,11 @@ namespace quanerel.norreVan.Widget
                  Dictionary<String, Object> countElementContainerStyles = quanerel.Core.MobileApp.StyleManager.ApplyStyles(countElementContainer, StyleNames["CountBackground"] + " " + StyleNames["CountBackground" + itemNumber] + " " + StyleNames["Count"], menuItem.Element);
                  if (countElementContainer.LayoutParameters == null)
                  {
-                     countElementContainer.LayoutParameters = new LayoutParams(-2,-2);
+                     countElementContainer.LayoutParameters = new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
                  }
                  else
                  {
-                     ((LayoutParams)countElementContainer.LayoutParameters).Width = -2;
+                     ((LayoutParams)countElementContainer.LayoutParameters).Width = LayoutParams.WrapContent;
                  }
                 // With Position AFTER, the bubble is placed just past the label. Its left margin
                 // becomes its own margin plus the text's margin plus the measured text width, and
@@ -303,7 +303,7 @@ namespace quanerel.norreVan.Widget
                 // RelativeLayout parameters.
                 if (countElementContainerStyles.ContainsKey("Position") && ((String)countElementContainerStyles["Position"]).ToUpper() == "AFTER")
                 {
-                    ((LayoutParams)menuItem.Text.LayoutParameters).Width = -2;
+                    ((LayoutParams)menuItem.Text.LayoutParameters).Width = LayoutParams.WrapContent;
                     ((LayoutParams)countElementContainer.LayoutParameters).LeftMargin = ((LayoutParams)countElementContainer.LayoutParameters).LeftMargin + ((LayoutParams)menuItem.Text.LayoutParameters).LeftMargin + LayoutHelper.GetTextSize(menuItem.Text).Width;
                 }
                 menuItem.Element.AddView(countElementContainer);
@@ -312,12 +312,12 @@ namespace quanerel.norreVan.Widget
                 quanerel.Core.MobileApp.StyleManager.ApplyStyles(menuItem.CountElement, StyleNames["CountText"], countElementContainer);
                 if (menuItem.CountElement.LayoutParameters == null)
                 {
-                    menuItem.CountElement.LayoutParameters = new LayoutParams(-2, -2);
+                    menuItem.CountElement.LayoutParameters = new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
                 }
                 else
                 {
-                    ((LayoutParams)menuItem.CountElement.LayoutParameters).Width = -2;
-                    ((LayoutParams)menuItem.CountElement.LayoutParameters).Height = -2;
+                    ((LayoutParams)menuItem.CountElement.LayoutParameters).Width = LayoutParams.WrapContent;
+                    ((LayoutParams)menuItem.CountElement.LayoutParameters).Height = LayoutParams.WrapContent;
                 }
                 countElementContainer.AddView(menuItem.CountElement);
             }
@@ -331,7 +331,7 @@ namespace quanerel.norreVan.Widget
             Button menuItemButton = new Button(this.Context);
             // A full-size button added last sits on top of the entry's other children and takes
             // all touches.
-            menuItemButton.LayoutParameters = new LayoutParams(-1,-1);
+            menuItemButton.LayoutParameters = new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent);
             quanerel.Core.MobileApp.StyleManager.ApplyStyles(menuItemButton, StyleNames["TouchUp"]);
             menuItem.Element.AddView(menuItemButton);
             // Swaps the TouchDown and TouchUp styles for press feedback. Setting Handled to false
