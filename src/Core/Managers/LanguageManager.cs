@@ -26,8 +26,8 @@ namespace quanerel.Core.Managers
 			string LanguageSubCode = "CA";
 
 			// Android
-			LanguageCode = MobileApp.MainScreen.Resources.Configuration.Locale.Language.ToString().ToUpper();
-			LanguageSubCode = MobileApp.MainScreen.Resources.Configuration.Locale.Country.ToString().ToUpper();
+			LanguageCode = MobileApp.MainScreen.Resources.Configuration.Locale.Language.ToUpper();
+			LanguageSubCode = MobileApp.MainScreen.Resources.Configuration.Locale.Country.ToUpper();
 
 			// Exact language-region match, e.g. "FR" and "CA" give "FR-CA".
 			if (Array.IndexOf(ValidLanguageCodes, LanguageCode + "-" + LanguageSubCode) != -1)

@@ -479,7 +479,7 @@ namespace quanerel.Core.Managers
 										if(styleInfo.ContainsKey("ShadowDirection") && styleInfo["ShadowDirection"].ToUpper() == "DOWN")
 											Add(style, "ShadowOffset", new SizeF(0, float.Parse(val).GetDP() * 1.5f));
 										else
-											Add(style, "ShadowOffset", new SizeF((float)float.Parse(val).GetDP(), float.Parse(val).GetDP() * 1.5f));
+											Add(style, "ShadowOffset", new SizeF(float.Parse(val).GetDP(), float.Parse(val).GetDP() * 1.5f));
 									}	
 									else
 									{

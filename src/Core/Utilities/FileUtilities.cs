@@ -50,7 +50,7 @@ namespace quanerel.Core.Utilities
             // Walks the combined path one segment at a time, creating each missing folder in turn.
             // A leading slash yields an empty first segment, which is skipped, and the prefix then
             // starts at "/".
-            path = String.Copy (Path.Combine (Library, path).ToString ());
+            path = Path.Combine (Library, path);
 
             var b = "";
             foreach (var folder in path.Split ('/')) {
@@ -162,7 +162,7 @@ namespace quanerel.Core.Utilities
         public static void Delete(string path)
         {
             // Only paths under Library are deleted, and a missing file is ignored.
-            path = String.Copy (Path.Combine (Library, path).ToString ());
+            path = Path.Combine (Library, path);
 
             /* Delete the file on disk at the specified path */
             if (File.Exists (path))

@@ -118,8 +118,8 @@ namespace quanerel.norreVan.Screen
 
                     // Adjust the params
                     HTMLContainer.LayoutParameters = ContentScroller.LayoutParameters;
-                    (Layout as ViewGroup).AddView(HTMLContainer);                    
-                    (Layout as ViewGroup).RemoveView(ContentScroller);
+                    Layout.AddView(HTMLContainer);                    
+                    Layout.RemoveView(ContentScroller);
 
                 }
 
@@ -189,9 +189,9 @@ namespace quanerel.norreVan.Screen
                 }
 
                 // Load the next screen in the same context
-                else if (url.Contains(Screen.BaseUrl.ToString()))
+                else if (url.Contains(Screen.BaseUrl))
                 {
-                    url = url.Substring((Screen.BaseUrl.ToString()).Length);
+                    url = url.Substring(Screen.BaseUrl.Length);
 
                     if (url.StartsWith("rest"))
                     {

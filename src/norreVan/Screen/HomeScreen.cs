@@ -435,8 +435,8 @@ namespace quanerel.norreVan.Screen
 					Styles = "Menu FlyOutMenu" + (navigationScreen.Options.ContainsKey ("navigationMenuClass") ? " " + ((string) navigationScreen.Options ["navigationMenuClass"]) : "")
 				};
 				navigationScreen.SubScreenReference.NavigationMenu.Render (Layout);
-				((RelativeLayout.MarginLayoutParams) ((RelativeLayout.LayoutParams) navigationScreen.SubScreenReference.NavigationMenu.LayoutParameters)).TopMargin = TitleBar.Height;
-				((RelativeLayout.MarginLayoutParams) ((RelativeLayout.LayoutParams) navigationScreen.SubScreenReference.NavigationMenu.LayoutParameters)).BottomMargin = Toolbar.Height;
+				((RelativeLayout.LayoutParams) navigationScreen.SubScreenReference.NavigationMenu.LayoutParameters).TopMargin = TitleBar.Height;
+				((RelativeLayout.LayoutParams) navigationScreen.SubScreenReference.NavigationMenu.LayoutParameters).BottomMargin = Toolbar.Height;
 				
 				navigationScreen.SubScreenReference.NavigationMenu.ContentMenu.Select += delegate(object sender, EventArgs e) {
 					MenuItem menuItem = (MenuItem) sender;
@@ -843,7 +843,7 @@ namespace quanerel.norreVan.Screen
 				if (loaded && newScreenIndex != -1) {
 					// The wait covers the transition plus 250 ms. For example, a 0.3 s transition
 					// gives 550 ms.
-					int duration = (int) ((float) CoreGlobals.ScreenTransitionDuration * 1000) + 250;
+					int duration = (int) (CoreGlobals.ScreenTransitionDuration * 1000) + 250;
 					SetTimeout (duration, true, delegate() {
 						// Entries strictly between the menu's owner and the newly pushed top are
 						// dropped. For example, with 5 entries and index 1, entries 3 and then 2

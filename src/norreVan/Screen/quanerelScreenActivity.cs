@@ -28,7 +28,7 @@ namespace quanerel.norreVan.Screen {
 
 			protected quanerelScreenActivity quanerelActivity;
 
-			public quanerelScreenActivityLayout (quanerelScreenActivity activity) : base(activity as Context) {
+			public quanerelScreenActivityLayout (quanerelScreenActivity activity) : base(activity) {
 				quanerelActivity = activity;
 			}
 

@@ -12,7 +12,7 @@ namespace quanerel.norreVan.Utilities
 		/// Always rounds up, e.g. 10.1 at density 1.5 gives 15.15, which becomes 16.
 		/// </summary>
 		public static int GetDP(this float value) {
-			return (int)Math.Ceiling(1 * value * Density);
+			return (int)Math.Ceiling(value * Density);
 		}
 		public static System.Drawing.Size GetTextSize(TextView text) {
 			Rect bounds = new Rect();

@@ -135,7 +135,7 @@ namespace quanerel.norreVan.Widget
 
                     // Forcing the toggle when the container is not already at its resting position
                     // makes a released drag animate back even when Showing did not change.
-                    Toggle(Showing, (MenuContainer.TranslationX != MenuX) ? true : false);
+                    Toggle(Showing, MenuContainer.TranslationX != MenuX);
                 }
                 else
                 {

@@ -234,7 +234,7 @@ namespace quanerel.norreVan.Widget
             {
                 // Keeps every JSON property, including id, name and the others, as a plain object
                 // for callers.
-                menuItem.Attributes.Add(pair.Key.ToString(), item[pair.Key].ToObject<Object>());
+                menuItem.Attributes.Add(pair.Key, item[pair.Key].ToObject<Object>());
             }
 
             //Create the container
@@ -244,7 +244,7 @@ namespace quanerel.norreVan.Widget
                 // The cast to int throws if "tag" is not an integer-convertible value.
                 menuItem.Element.Tag = (int)item["tag"];
             }
-            quanerel.Core.MobileApp.StyleManager.ApplyStyles(menuItem.Element, StyleNames["Item"] + " " + StyleNames["Item" + itemNumber], MenuItemsContainer != null ? (ViewGroup)MenuItemsContainer : (ViewGroup)this);
+            quanerel.Core.MobileApp.StyleManager.ApplyStyles(menuItem.Element, StyleNames["Item"] + " " + StyleNames["Item" + itemNumber], MenuItemsContainer != null ? MenuItemsContainer : this);
             // Without a styled background the entry's default is transparent, so a selected
             // colour set later is not taken as the colour to restore on deselect.
             if (!menuItem.Element.DefaultBackgroundColorSet)

@@ -37,7 +37,7 @@ namespace quanerel.norreVan.Widget
 				e.Handled = true;
 			};
 
-			((ViewGroup)activity.Layout).AddView(this);
+			activity.Layout.AddView(this);
 		}
 
 		public void Show()
