@@ -156,42 +156,10 @@ namespace quanerel.norreVan.Widget
 
         // EVENTS
 
-        private EventHandler changedHandlers;
         /// <summary>
         /// Triggered when the checkbox value is changed.
         /// </summary>
-        public event EventHandler Changed
-        {
-            add
-            {
-                EventHandler onEvent;
-                EventHandler prevEvent = changedHandlers;
-                do
-                {
-                    onEvent = prevEvent;
-                    EventHandler newEvent = (EventHandler)Delegate.Combine(onEvent, value);
-                    prevEvent = System.Threading.Interlocked.CompareExchange(ref changedHandlers, newEvent, onEvent);
-                }
-                while (
-                    !(prevEvent == onEvent)
-                    );
-
-            }
-            remove
-            {
-                EventHandler onEvent;
-                EventHandler prevEvent = changedHandlers;
-                do
-                {
-                    onEvent = prevEvent;
-                    EventHandler newEvent = (EventHandler)Delegate.Remove(onEvent, value);
-                    prevEvent = System.Threading.Interlocked.CompareExchange(ref changedHandlers, newEvent, onEvent);
-                }
-                while (
-                    !(prevEvent == onEvent)
-                    );
-            }
-        }
+        public event EventHandler Changed;
 
         /// <summary>
         /// Triggers the Changed event.
@@ -199,9 +167,9 @@ namespace quanerel.norreVan.Widget
         /// <param name="eventArgs">EventArgs in relation to the event.</param>
         protected void OnChanged(EventArgs eventArgs)
         {
-            if (this.changedHandlers != null)
+            if (this.Changed != null)
             {
-                this.changedHandlers(this, eventArgs);
+                this.Changed(this, eventArgs);
             }
         }
     }
