@@ -258,18 +258,18 @@ namespace quanerel.Core.Managers
 						{
 							if(info.Key == "Glyph")
 							{
-								string gil = style;
+								string glyphName = style;
 								// The selector prefix check ignores case, so "Glyphicon.Home" and
 								// "GLYPHICON.Home" both register "Home". The first sheet to define
 								// a name keeps it.
-								if(gil.ToUpper().StartsWith("GLYPHICON."))
+								if(glyphName.ToUpper().StartsWith("GLYPHICON."))
 								{
-									gil = gil.Substring(10);
+									glyphName = glyphName.Substring(10);
 								}
 								
-								if(!Glyphs.ContainsKey(gil))
+								if(!Glyphs.ContainsKey(glyphName))
 								{
-									Glyphs.Add(gil, info.Value.ToCharGlyph());
+									Glyphs.Add(glyphName, info.Value.ToCharGlyph());
 								}
 							}
 						}

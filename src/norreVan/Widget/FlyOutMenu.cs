@@ -50,8 +50,8 @@ namespace quanerel.norreVan.Widget
         private float MenuWidth;
         private float MenuX;
 
-        private float PanSX;
-        private float PanFX;
+        private float PanStartX;
+        private float PanEndX;
 
         public FlyOutMenu(Activity activity, JArray menuItems) : base(activity)
         {
@@ -104,17 +104,17 @@ namespace quanerel.norreVan.Widget
             if (motion.Action == MotionEventActions.Down)
             {
                 // A gesture is only tracked when it starts within the edge strip or while the menu
-                // is open; PanSX of -1 marks an ignored gesture until the next Down.
+                // is open; PanStartX of -1 marks an ignored gesture until the next Down.
                 if (Showing || motion.GetX() <= MaximumEdgeDistance)
                 {
-                    PanSX = motion.GetX();
+                    PanStartX = motion.GetX();
                 }
                 else
                 {
-                    PanSX = -1;
+                    PanStartX = -1;
                 }
             }
-            else if (PanSX != -1)
+            else if (PanStartX != -1)
             {
                 if (Visibility == ViewStates.Gone)
                 {
@@ -123,11 +123,11 @@ namespace quanerel.norreVan.Widget
 
                 if (motion.Action == MotionEventActions.Cancel || motion.Action == MotionEventActions.Up)
                 {
-                    PanFX = motion.GetX();
+                    PanEndX = motion.GetX();
 
                     // A swipe must travel at least half the menu width to flip the state; with a
                     // 300 px menu, a 160 px drag opens it and a 140 px drag snaps back.
-                    if ((!Showing && PanFX - PanSX >= MenuWidth / 2) || (Showing && PanSX - PanFX >= MenuWidth / 2))
+                    if ((!Showing && PanEndX - PanStartX >= MenuWidth / 2) || (Showing && PanStartX - PanEndX >= MenuWidth / 2))
                     {
                         MenuX = Showing ? -1 * MenuWidth : 0;
                         Showing = !Showing;
@@ -141,7 +141,7 @@ namespace quanerel.norreVan.Widget
                 {
                     // The container follows the finger but is clamped between -MenuWidth and 0, so
                     // it can never be dragged past either edge.
-                    MenuContainer.TranslationX = Math.Max(-MenuWidth, Math.Min(MenuX + motion.GetX() - PanSX, 0));
+                    MenuContainer.TranslationX = Math.Max(-MenuWidth, Math.Min(MenuX + motion.GetX() - PanStartX, 0));
                     MenuContainer.Invalidate();
 
                     if (Showing)
@@ -149,11 +149,11 @@ namespace quanerel.norreVan.Widget
                         // While open, dragging left fades the overlay; dragging right gives a
                         // factor above 1, which is capped so the alpha never exceeds
                         // TransparencyAlpha.
-                        Transparency.Alpha = TransparencyAlpha * Math.Min(1 - (PanSX - motion.GetX()) / MenuWidth, 1);
+                        Transparency.Alpha = TransparencyAlpha * Math.Min(1 - (PanStartX - motion.GetX()) / MenuWidth, 1);
                     }
                     else
                     {
-                        Transparency.Alpha = TransparencyAlpha * Math.Min((motion.GetX() - PanSX) / MenuWidth, 1);
+                        Transparency.Alpha = TransparencyAlpha * Math.Min((motion.GetX() - PanStartX) / MenuWidth, 1);
                     }
                 }
             }

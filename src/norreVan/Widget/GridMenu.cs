@@ -43,9 +43,9 @@ namespace quanerel.norreVan.Widget
         public override void LayoutMenuItems()
         {
             // Get the item dimensions
-            var itemWidth = quanerel.Core.CoreGlobals.GridItemSize;
+            var itemSize = quanerel.Core.CoreGlobals.GridItemSize;
 
-            itemWidth.Width = (int)MobileApp.StyleManager.Get(StyleNames["Item"], "Width", itemWidth.Width);
+            itemSize.Width = (int)MobileApp.StyleManager.Get(StyleNames["Item"], "Width", itemSize.Width);
 
             var itemSpacing = (int)MobileApp.StyleManager.Get(StyleNames["Item"], "CellSpacing", CoreGlobals.GridItemSpacing);
 
@@ -56,7 +56,7 @@ namespace quanerel.norreVan.Widget
             ((GridView)MenuItemsContainer).OverScrollMode = Android.Views.OverScrollMode.Never;
             ((GridView)MenuItemsContainer).SetGravity(GravityFlags.Center);
 
-            ((GridView)MenuItemsContainer).SetColumnWidth(itemWidth.Width);
+            ((GridView)MenuItemsContainer).SetColumnWidth(itemSize.Width);
             ((GridView)MenuItemsContainer).SetVerticalSpacing(itemSpacing);
             ((GridView)MenuItemsContainer).SetHorizontalSpacing(itemSpacing);
 
