@@ -136,7 +136,7 @@ namespace quanerel.Core.Managers
 						if(styles != null)
 						{
 							// The download is saved to a persistent file and its path recorded.
-							// Line 101 then parses the last successful download even when offline
+							// The Parse below then reads the last successful download even when offline
 							// or when the fetch fails.
 							FileReference file = FileUtilities.Write("Caches/Persistent/App.Additional.style", styles);
 							Properties.Set("ADDITIONAL STYLES", file.Path); 
@@ -163,7 +163,7 @@ namespace quanerel.Core.Managers
 				bool isComment = false;
 				string totalCleanStyles = "";
 				string[] lines = styles.Split('\n');
-				// Clean Coment
+				// Clean Comment
 				foreach (string line in lines) 
 				{
 					string edittedLine = line;
@@ -277,7 +277,7 @@ namespace quanerel.Core.Managers
 						try
 						{
 							// FontName, FontStyle and FontWeight together produce one Typeface,
-							// stored as "Font". The raw keys are skipped later (line 259).
+							// stored as "Font". The raw keys are skipped in the loop below.
 							if(styleInfo.ContainsKey("FontName") || styleInfo.ContainsKey("FontStyle") || styleInfo.ContainsKey("FontWeight"))
 							{
 								TypefaceStyle fontStyle = TypefaceStyle.Normal;
