@@ -165,22 +165,18 @@ namespace quanerel.norreVan.Utilities
 
         public static byte[] GetBytes(Bitmap image)
         {
-            byte[] imageBytes = null;
             MemoryStream imageStream = new MemoryStream();
             image.Compress(Bitmap.CompressFormat.Png, 100, imageStream);
-            imageBytes = imageStream.ToArray();
 
-            return imageBytes;
+            return imageStream.ToArray();
         }
 
         public static byte[] GetBytes(Drawable image)
         {
-            byte[] imageBytes = null;
             MemoryStream imageStream = new MemoryStream();
             ImageUtilities.ToBitmap(image).Compress(Bitmap.CompressFormat.Png, 100, imageStream);
-            imageBytes = imageStream.ToArray();
 
-            return imageBytes;
+            return imageStream.ToArray();
         }
 
         public static Bitmap ApplyMaskColor(Bitmap image)
