@@ -1,4 +1,4 @@
-// One short test for each job of shared/JOBS.md, run through the app as it joins itself on the device stand-in.
+// One short test for each job the app does, run through the app as it joins itself on the device stand-in.
 using System;
 using System.IO;
 using System.Linq;
@@ -20,7 +20,7 @@ namespace quanerel.Tests
 	public class JobTests
 	{
 		[Fact]
-		public void Job01_StartShowsRegisterThenLoginOnceRegistered()
+		public void StartShowsRegisterThenLoginOnceRegistered()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -40,7 +40,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job02_RegisterValidatesRejectsAndStoresTheClient()
+		public void RegisterValidatesRejectsAndStoresTheClient()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -79,7 +79,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job03_LogInValidatesRejectsRemembersAndOpensHome()
+		public void LogInValidatesRejectsRemembersAndOpensHome()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -119,7 +119,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job04_HomeShowsTitleToolbarMenuAndRefreshedCounts()
+		public void HomeShowsTitleToolbarMenuAndRefreshedCounts()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -141,7 +141,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job05_NavigateOpensScreensGoesBackFliesOutAndRetries()
+		public void NavigateOpensScreensGoesBackFliesOutAndRetries()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -180,7 +180,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job06_SettingsLogsOut()
+		public void SettingsLogsOut()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -198,7 +198,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job07_HelpPageLoadsLinksInPlaceAndOpensBrowser()
+		public void HelpPageLoadsLinksInPlaceAndOpensBrowser()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -225,7 +225,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job08_DialogsReportTheUsersAnswers()
+		public void DialogsReportTheUsersAnswers()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -271,7 +271,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job09_ExpiredSessionLogsOutToLoginWithNotice()
+		public void ExpiredSessionLogsOutToLoginWithNotice()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -297,7 +297,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job10_OfflineCountsStoredKeysAndRefusesNetworkCalls()
+		public void OfflineCountsStoredKeysAndRefusesNetworkCalls()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -329,7 +329,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job11_ContentIsPreCachedAndLogoutKeepsOnlyPersistent()
+		public void ContentIsPreCachedAndLogoutKeepsOnlyPersistent()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -358,7 +358,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job12_ListsOfValuesLoadCommonAndOnDemand()
+		public void ListsOfValuesLoadCommonAndOnDemand()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -386,7 +386,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job13_RequestsAndUploadsForScreens()
+		public void RequestsAndUploadsForScreens()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -410,7 +410,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job14_ManagementScreenOpensWithTitleGlyphAndItems()
+		public void ManagementScreenOpensWithTitleGlyphAndItems()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -427,7 +427,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job15_StylesApplyServerSheetCacheImagesAndFollowRotation()
+		public void StylesApplyServerSheetCacheImagesAndFollowRotation()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -456,7 +456,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job16_LanguageFollowsLocaleWithKeyFallback()
+		public void LanguageFollowsLocaleWithKeyFallback()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -478,7 +478,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job17_UtilitiesServeTheirCallers()
+		public void UtilitiesServeTheirCallers()
 		{
 			using (AppSession app = new AppSession())
 			{
@@ -506,7 +506,7 @@ namespace quanerel.Tests
 		}
 
 		[Fact]
-		public void Job18_LowMemoryDisposesHiddenScreensAndBackRebuildsThem()
+		public void LowMemoryDisposesHiddenScreensAndBackRebuildsThem()
 		{
 			using (AppSession app = new AppSession())
 			{

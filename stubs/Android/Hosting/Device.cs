@@ -1,6 +1,6 @@
 // Stand-in for an Android phone: the plain "device" that hosts the app on the Android stand-in. It launches the app
 // assembly (Application, then the main launcher activity), pumps the main looper on the calling thread, prints the
-// screen as a numbered view tree and takes the user's commands (see shared/PLAN.md, "The device").
+// screen as a numbered view tree and takes the user's commands (the README lists them).
 using System;
 using System.Collections.Generic;
 using System.IO;
